@@ -1,0 +1,1255 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Threading;
+using System.Diagnostics;
+
+namespace iCopyBot
+{
+    internal partial class Module1
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal static bool dlb()
+        {
+            // 4294967295 (uint.MaxValue) marks a reason that was never set; in that state, and
+            // whenever the vcclrit reason is set, this reports true.
+            if (__native_dllmain_reason == 4294967295U)
+            {
+                return true;
+            }
+            if (__native_vcclrit_reason != 4294967295U)
+            {
+                return true;
+            }
+            // Reasons 0 and 1 are the DLL detach and attach notifications; during those callbacks
+            // this returns false.
+            return !(__native_dllmain_reason == 1U || __native_dllmain_reason == 0U);
+        }
+        
+        internal static unsafe int dlc(void* cookie)
+        {
+            GC.KeepAlive(int.MaxValue);
+            return 0;
+        }
+        
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal static bool dlf()
+        {
+            return dld() && !pn || dle() && !pp && __native_startup_state == __enative_startup_state.__uninitialized;
+        }
+        
+        internal static unsafe void dlh()
+        {
+            pe = 0u;
+        }
+        
+        internal static unsafe void dli()
+        {
+            os = 0;
+        }
+        
+        internal static unsafe void dlj()
+        {
+            ox = false;
+        }
+        
+        internal static unsafe void dlk()
+        {
+            ph = Progress.State.Indeterminate;
+        }
+        
+        internal static unsafe void dll()
+        {
+            pc = Progress.State.Indeterminate;
+        }
+        
+        internal static unsafe void dlm()
+        {
+            pk = Progress.State.Indeterminate;
+        }
+        
+        internal static unsafe void dln()
+        {
+            ov = Progress.State.Indeterminate;
+        }
+        
+        internal static unsafe void dlp(LanguageSupport* c)
+        {
+            dmf((_GCHandle_*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+            dlg();
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe void dlt(LanguageSupport* c)
+        {
+            dmf((_GCHandle_*)c, "The C++ module failed to load during registration for the unload events.\n");
+            faj(new EventHandler(dly));
+        }
+        
+        internal static void dlv()
+        {
+            _app_exit_callback();
+        }
+        
+        internal static unsafe int dlw(void* cookie)
+        {
+            _exit_callback();
+            pn = false;
+            // The C runtime exit runs only if this module started it; the startup state is then
+            // reset so a later load initializes again.
+            if (pt)
+            {
+                _cexit();
+                __native_startup_state = __enative_startup_state.__uninitialized;
+                pt = false;
+            }
+            pp = false;
+            return 0;
+        }
+        
+        [PrePrepareMethod]
+        [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+        internal static unsafe void dly(object source, EventArgs arguments)
+        {
+            // Interlocked.Exchange makes the exit callbacks run at most once, even if several
+            // unload events fire.
+            if (pe != 0U)
+            {
+                if (Interlocked.Exchange(ref os, 1) == 0)
+                {
+                    // Decrement of the shared load count; the final teardown runs only for the
+                    // last user, after this domain's exit callbacks.
+                    bool flag2 = Interlocked.Decrement(ref pq) == 0;
+                    _app_exit_callback();
+                    if (flag2)
+                    {
+                        dlx();
+                    }
+                }
+            }
+        }
+        
+        [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+        [DebuggerStepThrough]
+        internal static unsafe void dlz(LanguageSupport* c, Exception innerException)
+        {
+            try
+            {
+                bool flag3 = Interlocked.Decrement(ref pq) == 0;
+                dlv();
+                if (flag3)
+                {
+                    dlx();
+                }
+            }
+            catch (Exception obj)
+            {
+                fai(innerException, obj);
+            }
+            catch
+            {
+                fai(innerException, null);
+            }
+        }
+        
+        [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+        [DebuggerStepThrough]
+        internal static unsafe void dma(LanguageSupport* c)
+        {
+            bool lockTaken = false;
+            RuntimeHelpers.PrepareConstrainedRegions();
+            try
+            {
+                dmf((_GCHandle_*)c, "The C++ module failed to load.\n");
+                RuntimeHelpers.PrepareConstrainedRegions();
+                // The increment sits in a finally of a constrained region so it cannot be
+                // interrupted part way. lockTaken then tells the catch whether the count must be
+                // undone.
+                try
+                {
+                }
+                finally
+                {
+                    Interlocked.Increment(ref pq);
+                    lockTaken = true;
+                }
+                dlu(c);
+            }
+            catch (Exception obj)
+            {
+                if (lockTaken)
+                {
+                    dlz(c, obj);
+                }
+                // Rethrows using the message stored in the handle by the most recent dmf call, so
+                // the error names the step that failed.
+                fag(dmg((_GCHandle_*)c), obj);
+            }
+            catch
+            {
+                if (lockTaken)
+                {
+                    dlz(c, null);
+                }
+                fag(dmg((_GCHandle_*)c), null);
+            }
+        }
+        
+        internal static unsafe LanguageSupport* dmb(LanguageSupport* c)
+        {
+            dmd((_GCHandle_*)c);
+            return c;
+        }
+        
+        internal static unsafe void dmc(LanguageSupport* c)
+        {
+            dme((_GCHandle_*)c);
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe _GCHandle_* dmd(_GCHandle_* c)
+        {
+            // Allocates a normal handle with no target; dmf later stores the current message in
+            // it. The handle value is stored in the first 4 bytes, which assumes a 32-bit process.
+            IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
+            *(int*)c = (int)intPtr.ToPointer();
+            return c;
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe void dme(_GCHandle_* c)
+        {
+            IntPtr intPtr = new IntPtr(*(int*)c);
+            GCHandle gchandle = (GCHandle)intPtr;
+            // Frees the handle and zeroes the slot so a stale value is not reused.
+            gchandle.Free();
+            *(int*)c = 0;
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe _GCHandle_* dmf(_GCHandle_* c, string t)
+        {
+            IntPtr intPtr = new IntPtr(*(int*)c);
+            GCHandle gchandle = (GCHandle)intPtr;
+            gchandle.Target = t;
+            return c;
+        }
+        
+        internal static unsafe string dmg(_GCHandle_* c)
+        {
+            IntPtr intPtr = new IntPtr(*(int*)c);
+            GCHandle gchandle = (GCHandle)intPtr;
+            return (string)gchandle.Target;
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe ValueType dmi()
+        {
+            if (qa != null)
+            {
+                IntPtr intPtr = new IntPtr(qa);
+                return (ValueType)GCHandle.FromIntPtr(intPtr);
+            }
+            return null;
+        }
+        
+        [DebuggerStepThrough]
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal static bool dmm()
+        {
+            return dmk() != null;
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe void dmn()
+        {
+            // The first caller creates the lock object and resets the count to 0; every call,
+            // including the first, adds one reference that dmr releases.
+            if (!dmm())
+            {
+                object obj = new object();
+                qa = 0;
+                dmj(obj);
+                qb = 0;
+            }
+            qb++;
+        }
+        
+        [DebuggerStepThrough]
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal static bool dmo()
+        {
+            bool result = false;
+            if (dmm())
+            {
+                Monitor.Enter(dmk());
+                result = true;
+            }
+            return result;
+        }
+        
+        [return: MarshalAs(UnmanagedType.U1)]
+        [DebuggerStepThrough]
+        internal static bool dmp()
+        {
+            bool result = false;
+            if (dmm())
+            {
+                Monitor.Exit(dmk());
+                result = true;
+            }
+            return result;
+        }
+        
+        [return: MarshalAs(UnmanagedType.U1)]
+        [DebuggerStepThrough]
+        internal static bool dmq()
+        {
+            dmn();
+            return dmm();
+        }
+        
+        [DebuggerStepThrough]
+        internal static void dmr()
+        {
+            qb--;
+            // Once the last reference is released, dml runs.
+            if (qb == 0)
+            {
+                dml();
+            }
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe int _initatexit_m()
+        {
+            bool flag = true;
+            int result = 0;
+            if (dmq() == flag)
+            {
+                // 128 bytes holds 32 entries of 4-byte function pointers, which matches the list
+                // size of 32. The start and end are the same encoded pointer, so the list begins
+                // empty.
+                IntPtr intPtr = Marshal.AllocHGlobal(128);
+                pz = (py = (delegate*<void>*)_encode_pointer(intPtr.ToPointer()));
+                px = 32U;
+                result = 1;
+            }
+            return result;
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe int _initatexit_app_domain()
+        {
+            bool flag = true;
+            if (dmq() == flag)
+            {
+                IntPtr intPtr = Marshal.AllocHGlobal(128);
+                __onexitend_app_domain = (__onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(intPtr.ToPointer()));
+                __exit_list_size_app_domain = 32U;
+            }
+            return 1;
+        }
+        
+        [DebuggerStepThrough]
+        internal static ModuleHandle dnc()
+        {
+            return typeof(ThisModule).Module.ModuleHandle;
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe delegate*<void*> dnd(delegate*<void*> methodToken)
+        {
+            return (delegate*<void*>)dnc().ResolveMethodHandle((int)methodToken).GetFunctionPointer().ToPointer();
+        }
+        
+        internal static unsafe uint wxStrlen(char* s)
+        {
+            char* ptr;
+            uint c;
+            if (s != null)
+            {
+                ptr = s;
+                if (*(short*)s != 0)
+                {
+                    do
+                    {
+                        ptr = (char*)((ulong)ptr + (ulong)2L);
+                    }
+                    while (*(short*)ptr != 0);
+                }
+                // Byte distance halved gives the count of 2-byte units before the terminator; a
+                // null pointer counts as length 0.
+                c = (uint)(int)((long)ptr - (long)s >> 1);
+            }
+            else
+            {
+                c = 0U;
+            }
+            return c;
+        }
+        
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal static unsafe bool dnf(wxUniChar* e, [MarshalAs(UnmanagedType.U2)] char c)
+        {
+            return *(int*)((void*)e) == (int)c;
+        }
+        
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal static unsafe bool dnl(wxString* c)
+        {
+            return fba((std.wstring*)c);
+        }
+        
+        internal static unsafe void dnm(wxString* c)
+        {
+            faw((std.wstring*)c);
+        }
+        
+        internal static unsafe wxUniChar* dno(wxString* c, wxUniChar* e, uint n)
+        {
+            dnn(c, e, n);
+            return e;
+        }
+        
+        internal static unsafe char* dnp(wxString* c)
+        {
+            return fay((std.wstring*)c);
+        }
+        
+        internal static unsafe wxString* dnq(wxString* c, wxString* stringSrc)
+        {
+            if (c != stringSrc)
+            {
+                fat((std.wstring*)c, (std.wstring*)stringSrc);
+            }
+            return c;
+        }
+        
+        internal static unsafe wxString* dnq(wxString* c, char* pwz)
+        {
+            if (pwz != null)
+            {
+                fat((std.wstring*)c, pwz);
+            }
+            else
+            {
+                dnm(c);
+            }
+            return c;
+        }
+        
+        internal static unsafe uint dnt(wxString* c)
+        {
+            return faz((std.wstring*)c);
+        }
+        
+        internal static unsafe wxString* dnu(wxString* c, wxString* s)
+        {
+            fau((std.wstring*)c, (std.wstring*)s);
+            return c;
+        }
+        
+        internal static unsafe void dnv(wxString.__non_rtti_object* c)
+        {
+            dvw((wxScopedWCharBuffer*)c);
+        }
+        
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal static unsafe bool dny(wxString* y, char* x)
+        {
+            return 0 == fdq(y, x);
+        }
+        
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal static unsafe bool dnz(wxString* s1, wxString* s2)
+        {
+            // Strings of different lengths count as unequal without the content comparison; the
+            // equality overload at 898 uses the same shortcut.
+            return faz((std.wstring*)s1) != faz((std.wstring*)s2) || 0 != fdq(s1, s2);
+        }
+        
+        internal static unsafe char* wxStrcpy(char* dest, wxString* src)
+        {
+            char* ptr = fay((std.wstring*)src);
+            char* ptr2 = dest;
+            short c;
+            // Do-while copies the terminating zero as well; dest must have room for the source
+            // length plus one.
+            do
+            {
+                c = *(short*)ptr;
+                *(short*)ptr2 = c;
+                ptr = (char*)((ulong)ptr + (ulong)2L);
+                ptr2 = (char*)((ulong)ptr2 + (ulong)2L);
+            }
+            while (c != 0);
+            return dest;
+        }
+        
+        internal static unsafe char* wxStrncpy(char* dest, wxString* src, uint n)
+        {
+            char* pszCopy = fay((std.wstring*)src);
+            return wcsncpy(dest, pszCopy, n);
+        }
+        
+        internal static unsafe wxArrayString* doa(wxArrayString* c)
+        {
+            fbn(c, false);
+            return c;
+        }
+        
+        internal static unsafe void doi(wxObjectListNode* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void dok(wxObjectList* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void dom(wxStringListNode* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void doo(wxStringListBase* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void doq(wxStringList* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void dor(wxArrayInt* c)
+        {
+            fgi((wxBaseArrayInt*)c);
+        }
+        
+        internal static unsafe wxString* wxGetTranslation(wxString* str, wxString* domain)
+        {
+            wxTranslations* ptr = fbe();
+            if (ptr != null)
+            {
+                return fbf(ptr, str, domain);
+            }
+            return fbg(str);
+        }
+        
+        internal static unsafe void dos(wxFile* c)
+        {
+            fif(c);
+        }
+        
+        internal static unsafe void dox(wxwxPointListNode* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void doz(wxPointList* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void dpd(wxwxGDIImageHandlerListNode* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void dpf(wxGDIImageHandlerList* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void dpo(wxwxVariantListNode* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void dpq(wxVariantList* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void dpt(wxwxAnyListNode* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void dpv(wxAnyList* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void dqi(wxNotifyEvent* c)
+        {
+            dqg((wxCommandEvent*)c);
+        }
+        
+        internal static unsafe void dqk(wxScrollEvent* c)
+        {
+            dqg((wxCommandEvent*)c);
+        }
+        
+        internal static unsafe void dre(wxChildFocusEvent* c)
+        {
+            dqg((wxCommandEvent*)c);
+        }
+        
+        internal static unsafe void dso(wxWindowCreateEvent* c)
+        {
+            dqg((wxCommandEvent*)c);
+        }
+        
+        internal static unsafe void dsq(wxWindowDestroyEvent* c)
+        {
+            dqg((wxCommandEvent*)c);
+        }
+        
+        internal static unsafe void dsu(wxClipboardTextEvent* c)
+        {
+            dqg((wxCommandEvent*)c);
+        }
+        
+        internal static unsafe void dsw(wxContextMenuEvent* c)
+        {
+            dqg((wxCommandEvent*)c);
+        }
+        
+        internal static unsafe void dtj(wxWindowListNode* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void dtl(wxWindowList* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void dtn(wxWindowModalDialogEvent* c)
+        {
+            dqg((wxCommandEvent*)c);
+        }
+        
+        internal static unsafe void dto(wxLogNull* c)
+        {
+            bool bState = *(byte*)c != 0;
+            // When no owning thread is recorded, or the caller is that thread, the flag is stored
+            // locally; otherwise fca applies it.
+            if (dkq == 0U || fem() == dkq)
+            {
+                dkr = bState;
+                return;
+            }
+            fca(bState);
+        }
+        
+        internal static unsafe void dty(wxwxZipEntryList_Node* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void dua(wxZipEntryList_* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe int dub(C_ItemList* c)
+        {
+            return *(int*)((byte*)c + 4);
+        }
+        
+        internal static unsafe void duc()
+        {
+            _atexit_m(&dud);
+        }
+        
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal static unsafe bool duy(CAmdConnection* c, wxString* filename)
+        {
+            return duo(c, filename) >= 0;
+        }
+        
+        internal static unsafe int duz(CAmdConnection* c, wxString* filename)
+        {
+            return duo(c, filename);
+        }
+        
+        internal static unsafe void dvp(wxScopedCharBuffer* c)
+        {
+            dvv(c);
+        }
+        
+        internal static unsafe void dvs(wxScopedWCharBuffer* c)
+        {
+            dvw(c);
+        }
+        
+        internal static unsafe void dvt(wxString.ConvertedBuffer* c)
+        {
+            free((void*)*(int*)c);
+        }
+        
+        internal static unsafe void dwc(wxMBConvStrictUTF8* c)
+        {
+            fhg((wxMBConv*)c);
+        }
+        
+        internal static unsafe void dwe(wxMBConvUTF8* c)
+        {
+            fhg((wxMBConv*)c);
+        }
+        
+        internal static unsafe wxArrayPtrVoid* dwj(wxArrayPtrVoid* c)
+        {
+            fil((wxBaseArrayPtrVoid*)c);
+            return c;
+        }
+        
+        internal static unsafe void dwk(wxArrayPtrVoid* c)
+        {
+            fim((wxBaseArrayPtrVoid*)c);
+        }
+        
+        internal static unsafe void dwl(wxArrayPtrVoid* c, void* lItem, uint nInsert)
+        {
+            fio((wxBaseArrayPtrVoid*)c, lItem, nInsert);
+        }
+        
+        internal static unsafe int SendMessage(HWND__* hWnd, uint Msg, uint wParam, int lParam)
+        {
+            return SendMessageW(hWnd, Msg, wParam, lParam);
+        }
+        
+        internal static unsafe _Itdb_Track* dwm(Song* c)
+        {
+            // Reads a pointer-sized field at byte offset 304 as a 32-bit value; it depends on the
+            // exact native layout of Song.
+            return (_Itdb_Track*)*(int*)((byte*)c + 304);
+        }
+        
+        internal static unsafe void dwn(Song* c, char* filename)
+        {
+            // The file name string lives at offset 268 in Song; a null name clears it instead of
+            // assigning.
+            wxString* ptr = (wxString*)((byte*)c + 268);
+            if (filename != null)
+            {
+                fat((std.wstring*)ptr, filename);
+                return;
+            }
+            faw((std.wstring*)ptr);
+        }
+        
+        internal static unsafe char* dwo(Song* c)
+        {
+            return dwg((wxString*)((byte*)c + 268));
+        }
+        
+        internal static unsafe void dws(im* c)
+        {
+            int num = *(int*)c;
+            if (num != 0)
+            {
+                free((void*)num);
+            }
+        }
+        
+        internal static unsafe void dwx(io* c)
+        {
+            int num = *(int*)c;
+            if (num != 0)
+            {
+                free((void*)num);
+            }
+        }
+        
+        internal static unsafe uint dwz(char* arKey)
+        {
+            char* ptr = arKey;
+            if (*(short*)arKey != 0)
+            {
+                do
+                {
+                    ptr = (char*)((ulong)ptr + (ulong)2L);
+                }
+                while (*(short*)ptr != 0);
+            }
+            // Buffer size is two bytes per UTF-16 unit plus one for the terminator. This bounds
+            // the UTF-8 output, because a BMP character needs at most 3 UTF-8 bytes and takes one
+            // unit, while a surrogate pair takes two units and yields 4 bytes.
+            uint num = (uint)(int)(((long)ptr - (long)arKey >> 1) * 2L + 1L);
+            sbyte* ptr2 = (sbyte*)calloc(num, 1U);
+            uint result;
+            if (ptr2 != null)
+            {
+                sbyte* ptr3 = ptr2;
+                // 65001 is the UTF-8 code page; -1 converts through the terminator. The last byte
+                // is held back from the conversion, and calloc already zeroed it, so the result is
+                // always terminated.
+                WideCharToMultiByte(65001U, 0U, arKey, -1, ptr2, (int)num - 1, 0, 0);
+                sbyte* ptr4 = ptr2;
+                if (*ptr2 != 0)
+                {
+                    do
+                    {
+                        ptr4++;
+                    }
+                    while (*ptr4 != 0);
+                }
+                sbyte* ptr5 = ptr4;
+                uint num2 = 0U;
+                if (ptr2 < ptr5)
+                {
+                    do
+                    {
+                        // Shift-and-add hash over the UTF-8 bytes. Each step multiplies by 16 and
+                        // adds the signed byte value, so bytes 0x80 and above add a sign-extended
+                        // value.
+                        num2 = num2 * 16U + (uint)*ptr3;
+                        ptr3++;
+                        // When any of the top four bits are set, they are folded back down into
+                        // the low byte. Then x ^= (top >> 24) ^ top clears those bits again, so
+                        // the hash never exceeds 28 bits after a step.
+                        uint num3 = num2 & 4026531840U;
+                        if (num3 != 0U)
+                        {
+                            num2 ^= ((num3 >> 24) ^ num3);
+                        }
+                    }
+                    while (ptr3 < ptr5);
+                }
+                free(ptr2);
+                result = num2;
+            }
+            else
+            {
+                // If allocation fails, the hash is 0, the same as for an empty key; callers cannot
+                // tell the two apart.
+                result = 0U;
+            }
+            return result;
+        }
+        
+        internal static unsafe ip* dxq(ip* c, iTlibX.iTunesLibrary t)
+        {
+            // Allocates a new handle for the library object. Each such handle must later be
+            // released once through dxr, or the object stays reachable.
+            IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
+            *(int*)c = (int)intPtr.ToPointer();
+            return c;
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe void dxr(ip* c)
+        {
+            IntPtr intPtr = new IntPtr(*(int*)c);
+            GCHandle gchandle = (GCHandle)intPtr;
+            gchandle.Free();
+            *(int*)c = 0;
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe ip* dxs(ip* c, iTlibX.iTunesLibrary t)
+        {
+            IntPtr intPtr = new IntPtr(*(int*)c);
+            GCHandle gchandle = (GCHandle)intPtr;
+            gchandle.Target = t;
+            return c;
+        }
+        
+        internal static unsafe ip* dxs(ip* c, ip* r)
+        {
+            // Copies the target object into c's existing handle, so both slots refer to the same
+            // object; no new handle is allocated.
+            IntPtr intPtr = new IntPtr(*(int*)r);
+            GCHandle gchandle = (GCHandle)intPtr;
+            iTlibX.iTunesLibrary t = (iTlibX.iTunesLibrary)gchandle.Target;
+            IntPtr intPtr2 = new IntPtr(*(int*)c);
+            GCHandle gchandle2 = (GCHandle)intPtr2;
+            gchandle2.Target = t;
+            return c;
+        }
+        
+        internal static unsafe iTlibX.iTunesLibrary dxt(ip* c)
+        {
+            IntPtr intPtr = new IntPtr(*(int*)c);
+            GCHandle gchandle = (GCHandle)intPtr;
+            return (iTlibX.iTunesLibrary)gchandle.Target;
+        }
+        
+        internal static unsafe iTlibX.iTunesLibrary dxu(ip* c)
+        {
+            IntPtr intPtr = new IntPtr(*(int*)c);
+            GCHandle gchandle = (GCHandle)intPtr;
+            return (iTlibX.iTunesLibrary)gchandle.Target;
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe void dxv(iq* c)
+        {
+            IntPtr intPtr = new IntPtr(*(int*)c);
+            GCHandle gchandle = (GCHandle)intPtr;
+            gchandle.Free();
+            *(int*)c = 0;
+        }
+        
+        [DebuggerStepThrough]
+        internal static unsafe iq* dxw(iq* c, iTlibX.Playlist t)
+        {
+            IntPtr intPtr = new IntPtr(*(int*)c);
+            GCHandle gchandle = (GCHandle)intPtr;
+            gchandle.Target = t;
+            return c;
+        }
+        
+        internal static unsafe iTlibX.Playlist dxx(iq* c)
+        {
+            IntPtr intPtr = new IntPtr(*(int*)c);
+            GCHandle gchandle = (GCHandle)intPtr;
+            return (iTlibX.Playlist)gchandle.Target;
+        }
+        
+        internal static unsafe iTlibX.Playlist dxy(iq* c)
+        {
+            IntPtr intPtr = new IntPtr(*(int*)c);
+            GCHandle gchandle = (GCHandle)intPtr;
+            return (iTlibX.Playlist)gchandle.Target;
+        }
+        
+        internal static unsafe int dnr(wxString* c, wxString* sub)
+        {
+            uint num = fbb((std.wstring*)c, (std.wstring*)sub, 0U);
+            int result;
+            // Maps the not-found position value dkp to -1; any other position is returned cast to
+            // int.
+            if (num == dkp)
+            {
+                result = -1;
+            }
+            else
+            {
+                result = (int)num;
+            }
+            return result;
+        }
+        
+        internal static unsafe wxString* dye(wxString* c, uint nStart, uint nLen)
+        {
+            fit((std.wstring*)c, nStart, nLen);
+            return c;
+        }
+        
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal static unsafe bool dny(wxString* s1, wxString* s2)
+        {
+            return faz((std.wstring*)s1) == faz((std.wstring*)s2) && 0 == fdq(s1, s2);
+        }
+        
+        internal static unsafe char* wxStrcpy(char* dest, char* src)
+        {
+            // Copies through a single pointer by writing at a fixed byte offset into dest. The
+            // terminator is copied too, and the regions must not overlap.
+            int num = (int)((long)dest - (long)src);
+            char* ptr = src;
+            short c2;
+            do
+            {
+                c2 = *(short*)ptr;
+                *(short*)((byte*)ptr + num) = c2;
+                ptr = ptr + 1;
+            }
+            while (c2 != 0);
+            return dest;
+        }
+        
+        internal static unsafe void dyj(wxwxModuleListNode* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void dyl(wxModuleList* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void dyz(wxwxMenuListNode* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void dzb(wxMenuList* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void dzd(wxwxMenuItemListNode* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void dzf(wxMenuItemList* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void dzh(wxwxToolBarToolsListNode* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void dzj(wxToolBarToolsList* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void dzl(wxwxSizerItemListNode* c)
+        {
+            fge((wxNodeBase*)c);
+        }
+        
+        internal static unsafe void dzn(wxSizerItemList* c)
+        {
+            fgj((wxListBase*)c);
+        }
+        
+        internal static unsafe void dzq(CiTunesLib* c, CLibSongInfo* pItem)
+        {
+            // Inserts pItem once at the end of the pointer array.
+            fio((wxBaseArrayPtrVoid*)c, pItem, 1U);
+        }
+        
+        [return: MarshalAs(UnmanagedType.U2)]
+        internal static char HexToNum([MarshalAs(UnmanagedType.U2)] char chHex)
+        {
+            // Unsigned wraparound makes each test a single range check: characters below '0' wrap
+            // to large values and fail.
+            if ((ushort)(chHex - '0') <= '\t')
+            {
+                return (char)(chHex - '0');
+            }
+            if ((ushort)(chHex - 'A') <= '\u0005')
+            {
+                // 'A' minus '7' is 10, so 'A'..'F' map to 10..15; lowercase uses 'W' for the same
+                // reason ('a' - 'W' = 10).
+                return (char)(chHex - '7');
+            }
+            if ((ushort)(chHex - 'a') <= '\u0005')
+            {
+                return (char)(chHex - 'W');
+            }
+            // A non-hex character yields 0, the same as '0', so invalid input cannot be told apart
+            // from a zero digit.
+            return '\0';
+        }
+        
+        internal static unsafe void UnBase64(byte* szBase64, byte* szSource)
+        {
+            // A null output or input pointer makes this a no-op; nothing is written.
+            if (szSource != null)
+            {
+                if (szBase64 != null)
+                {
+                    // Decodes exactly one four-character group in place: szBase64 is overwritten
+                    // with 6-bit values, so the caller's input buffer is changed and must hold at
+                    // least four bytes.
+                    int num = 0;
+                    do
+                    {
+                        // Characters outside the Base64 alphabet are left as they are and then fed
+                        // into the bit packing unchanged.
+                        byte b = szBase64[num];
+                        if ((uint)(b - 65) <= 25U)
+                        {
+                            szBase64[num] = (byte)(b - 65);
+                        }
+                        else if ((uint)(b - 97) <= 25U)
+                        {
+                            // Lowercase 'a'..'z' become 26..51 ('a' is 97, and 97 - 71 = 26).
+                            szBase64[num] = (byte)(b - 71);
+                        }
+                        else if ((uint)(b - 48) <= 9U)
+                        {
+                            // Digits '0'..'9' become 52..61 ('0' is 48, and 48 + 4 = 52).
+                            szBase64[num] = (byte)(b + 4);
+                        }
+                        else if (b == 43)
+                        {
+                            szBase64[num] = 62;
+                        }
+                        else if (b == 47)
+                        {
+                            szBase64[num] = 63;
+                        }
+                        else if (b == 61)
+                        {
+                            // Padding '=' maps to 0, so a padded group still writes all three
+                            // output bytes; the padded positions come out as zero bits rather than
+                            // being skipped.
+                            szBase64[num] = 0;
+                        }
+                        num++;
+                    }
+                    while (num < 4);
+                    // Pack four 6-bit values into three bytes: byte0 = v0<<2 | v1>>4, byte1 =
+                    // v1<<4 | v2>>2, byte2 = v2<<6 | v3. For "TWFu" the values are 19,22,5,46,
+                    // giving bytes 0x4D, 0x61, 0x6E.
+                    byte b2 = (byte)((uint)(*szBase64) << 2);
+                    *szSource = b2;
+                    *szSource = (byte)((uint)szBase64[1] >> 4 | b2);
+                    byte b3 = (byte)((uint)szBase64[1] << 4);
+                    szSource[1] = b3;
+                    szSource[1] = (byte)((uint)szBase64[2] >> 2 | b3);
+                    byte b4 = (byte)((uint)szBase64[2] << 6);
+                    szSource[2] = b4;
+                    szSource[2] = (byte)(szBase64[3] | b4);
+                }
+            }
+        }
+        
+        internal static unsafe void dzy(CiTunesXml* c)
+        {
+            dzz(c);
+            eaa(c);
+        }
+        
+        internal static unsafe void eae(wxCriticalSectionLocker* c)
+        {
+            flm(*(int*)c);
+        }
+        
+        internal static unsafe void eak(CiPodDetectThread* c)
+        {
+            fli((wxThread*)c);
+        }
+        
+        internal static unsafe void eal(CiPodDetectThread* c)
+        {
+        }
+        
+        internal static unsafe void eao(CiPhoneDetectThread* c)
+        {
+            fli((wxThread*)c);
+        }
+        
+        internal static unsafe void eap(CiPhoneDetectThread* c)
+        {
+        }
+        
+        internal static unsafe void* eaq(CiPhoneDetectThread* c)
+        {
+            dvb();
+            return null;
+        }
+        
+        internal static unsafe wxSize* ear(wxSize* c, int xx, int yy)
+        {
+            *(int*)c = xx;
+            *(int*)((byte*)c + 4) = yy;
+            return c;
+        }
+        
+        internal static unsafe void ebd(wxSplitterEvent* c)
+        {
+            dqg((wxCommandEvent*)c);
+        }
+        
+        internal static unsafe void ebs(wxObjectEventFunctor* c)
+        {
+            fth((wxEventFunctor*)c);
+        }
+        
+        internal static unsafe void ebu(wxEvtHandler* c, int winid, int eventType, EvtHandlerFunc func, wxObject* userData, wxEvtHandler* eventSink)
+        {
+            // Forwards with -1 as the last id, so the handler is bound to the single id winid
+            // rather than to a range.
+            ebu(c, winid, -1, eventType, func, userData, eventSink);
+        }
+        
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal static unsafe bool dnz(char* x, wxString* y)
+        {
+            return 0 != fdq(y, x);
+        }
+        
+        internal static unsafe char* wxStrcat(char* dest, char* src)
+        {
+            char* ptr = src;
+            char* ptr2 = dest;
+            // Finds the end of dest first, then appends src including its terminator. An empty src
+            // only writes the terminator back.
+            if (*(short*)dest != 0)
+            {
+                do
+                {
+                    ptr2 = (char*)((ulong)ptr2 + (ulong)2L);
+                }
+                while (*(short*)ptr2 != 0);
+            }
+            short c = *(short*)src;
+            *(short*)ptr2 = c;
+            if (c != 0)
+            {
+                do
+                {
+                    ptr2 = (char*)((ulong)ptr2 + (ulong)2L);
+                    ptr = (char*)((ulong)ptr + (ulong)2L);
+                    short c2 = *(short*)ptr;
+                    *(short*)ptr2 = c2;
+                    c = c2;
+                }
+                while (c != 0);
+            }
+            return dest;
+        }
+        
+        internal static unsafe char* wxStrcat(char* dest, wxString* src)
+        {
+            char* ptr = fay((std.wstring*)src);
+            char* ptr2 = dest;
+            if (*(short*)dest != 0)
+            {
+                do
+                {
+                    ptr2 = (char*)((ulong)ptr2 + (ulong)2L);
+                }
+                while (*(short*)ptr2 != 0);
+            }
+            short c = *(short*)ptr;
+            *(short*)ptr2 = c;
+            if (c != 0)
+            {
+                do
+                {
+                    ptr2 = (char*)((ulong)ptr2 + (ulong)2L);
+                    ptr = (char*)((ulong)ptr + (ulong)2L);
+                    short c2 = *(short*)ptr;
+                    c = c2;
+                    *(short*)ptr2 = c2;
+                }
+                while (c != 0);
+            }
+            return dest;
+        }
+        
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal static unsafe bool ech(ItemBase* c)
+        {
+            return *((byte*)c + 5) != 0;
+        }
+        
+        internal static unsafe void eci(Song* c, int trackId)
+        {
+            *(int*)((byte*)c + 312) = trackId;
+        }
+        
+        internal static unsafe int ecj(ListBase* c)
+        {
+            return *(int*)((byte*)c + 60);
+        }
+    }
+}
