@@ -269,7 +269,7 @@ namespace iCopyBot
             if (!dmm())
             {
                 object obj = new object();
-                qa = 0;
+                qa = null;
                 dmj(obj);
                 qb = 0;
             }
@@ -779,10 +779,10 @@ namespace iCopyBot
                 }
                 while (*(short*)ptr != 0);
             }
-            // Buffer size is two bytes per UTF-16 unit plus one for the terminator. This bounds
+            // Buffer size is three bytes per UTF-16 unit plus one for the terminator. This bounds
             // the UTF-8 output, because a BMP character needs at most 3 UTF-8 bytes and takes one
             // unit, while a surrogate pair takes two units and yields 4 bytes.
-            uint num = (uint)(int)(((long)ptr - (long)arKey >> 1) * 2L + 1L);
+            uint num = (uint)(int)(((long)ptr - (long)arKey >> 1) * 3L + 1L);
             sbyte* ptr2 = (sbyte*)calloc(num, 1U);
             uint result;
             if (ptr2 != null)
@@ -954,7 +954,7 @@ namespace iCopyBot
         {
             // Copies through a single pointer by writing at a fixed byte offset into dest. The
             // terminator is copied too, and the regions must not overlap.
-            int num = (int)((long)dest - (long)src);
+            long num = (long)dest - (long)src;
             char* ptr = src;
             short c2;
             do

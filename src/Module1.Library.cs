@@ -1,0 +1,82 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace iCopyBot
+{
+    [StructLayout(LayoutKind.Sequential, Size = 316)] internal struct Song { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct ItemBase { }
+    [StructLayout(LayoutKind.Sequential, Size = 64)] internal struct ListBase { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct C_ItemList { }
+    // The library's song list: a pointer array of CLibSongInfo blocks from the C runtime heap.
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CiTunesLib { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CLibSongInfo { }
+    // The library file reader: its CiTunesLib comes first.
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CiTunesXml { }
+    // Connection to an attached phone: a handle to the phone's folder, 0 while not connected.
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct CAmdConnection { }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CiPodDetectThread { }
+    [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct CiPhoneDetectThread { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct im { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct io { }
+
+    internal partial class Module1
+    {
+        // The module's connection to an attached phone.
+        internal static CAmdConnection pu;
+
+        internal static unsafe void dzz(CiTunesXml* c)
+        {
+            wxBaseArrayPtrVoid* songs = (wxBaseArrayPtrVoid*)c;
+            for (uint i = 0U; i < songs->count; i++)
+            {
+                free(songs->items[i]);
+            }
+        }
+
+        internal static unsafe void eaa(CiTunesXml* c)
+        {
+            fim((wxBaseArrayPtrVoid*)c);
+        }
+
+        internal static unsafe int duo(CAmdConnection* c, wxString* filename)
+        {
+            int num = *(int*)c;
+            if (num == 0)
+            {
+                return -1;
+            }
+            string phone = (string)GCHandle.FromIntPtr(new IntPtr(num)).Target;
+            return (int)PhoneDevice.FileSize(phone, new string(dwg(filename)));
+        }
+
+        internal static unsafe void dvb()
+        {
+            string phone = PhoneDevice.Attached();
+            if (phone == null)
+            {
+                dud();
+                return;
+            }
+            fixed (CAmdConnection* c = &pu)
+            {
+                if (*(int*)c == 0)
+                {
+                    *(int*)c = (int)GCHandle.ToIntPtr(GCHandle.Alloc(phone));
+                }
+            }
+        }
+
+        internal static unsafe void dud()
+        {
+            fixed (CAmdConnection* c = &pu)
+            {
+                int num = *(int*)c;
+                if (num != 0)
+                {
+                    GCHandle.FromIntPtr(new IntPtr(num)).Free();
+                    *(int*)c = 0;
+                }
+            }
+        }
+    }
+}

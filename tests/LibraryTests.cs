@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using iCopyBot;
+using Xunit;
+
+public unsafe class LibraryTests
+{
+    [Fact]
+    public void KeepsLibraryAndPlaylistReferences()
+    {
+        iTlibX.iTunesLibrary library = new iTlibX.iTunesLibrary(), other = new iTlibX.iTunesLibrary();
+        ip slot, copy;
+        Module1.dxq(&slot, library);
+        Assert.Same(library, Module1.dxt(&slot));
+        Assert.Same(library, Module1.dxu(&slot));
+        Module1.dxs(&slot, other);
+        Module1.dxq(&copy, null);
+        Module1.dxs(&copy, &slot);
+        Assert.Same(other, Module1.dxu(&copy));
+        Module1.dxr(&slot);
+        Module1.dxr(&copy);
+        Assert.Equal(0, *(int*)&slot);
+
+        iTlibX.Playlist playlist = new iTlibX.Playlist();
+        iq list;
+        Module1.dmd((_GCHandle_*)&list);
+        Module1.dxw(&list, playlist);
+        Assert.Same(playlist, Module1.dxx(&list));
+        Assert.Same(playlist, Module1.dxy(&list));
+        Module1.dxv(&list);
+        Assert.Equal(0, *(int*)&list);
+    }
+
+    [Fact]
+    public void SongItemAndListRecordsReadWhatWasPutThere()
+    {
+        Song song = default(Song);
+        fixed (char* name = "/Music/a.mp3")
+        {
+            Module1.dwn(&song, name);
+        }
+        Assert.Equal("/Music/a.mp3", new string(Module1.dwo(&song)));
+        Module1.dwn(&song, null);
+        Assert.Equal("", new string(Module1.dwo(&song)));
+        Module1.eci(&song, 42);
+        Assert.Equal(42, *(int*)((byte*)&song + 312));
+        *(int*)((byte*)&song + 304) = 0x1000;
+        Assert.True(Module1.dwm(&song) == (_Itdb_Track*)0x1000);
+
+        ItemBase item = default(ItemBase);
+        ListBase list = default(ListBase);
+        C_ItemList items = default(C_ItemList);
+        Assert.False(Module1.ech(&item));
+        *((byte*)&item + 5) = 1;
+        *(int*)((byte*)&list + 60) = 7;
+        *(int*)((byte*)&items + 4) = 9;
+        Assert.True(Module1.ech(&item));
+        Assert.Equal(7, Module1.ecj(&list));
+        Assert.Equal(9, Module1.dub(&items));
+    }
+
+    [Fact]
+    public void TheReaderFreesItsSongsAndTheirList()
+    {
+        CiTunesXml reader;
+        Module1.dwj((wxArrayPtrVoid*)&reader);
+        CLibSongInfo* first = (CLibSongInfo*)Module1.calloc(1U, 48U), second = (CLibSongInfo*)Module1.calloc(1U, 48U);
+        Module1.dzq((CiTunesLib*)&reader, first);
+        Module1.dzq((CiTunesLib*)&reader, second);
+        wxBaseArrayPtrVoid* songs = (wxBaseArrayPtrVoid*)&reader;
+        Assert.True(songs->count == 2U && songs->items[0] == first && songs->items[1] == second);
+
+        Module1.dzy(&reader);
+        Assert.True(songs->count == 0U && songs->items == null);
+        void* again = Module1.calloc(1U, 48U), again2 = Module1.calloc(1U, 48U);
+        Assert.True(again == second && again2 == first);
+    }
+
+    [Fact]
+    public void DetectsThePhoneAndLooksUpItsFiles()
+    {
+        string phone = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(Path.Combine(phone, "Music"));
+        File.WriteAllText(Path.Combine(phone, "Music", "a.mp3"), "12345");
+        wxString present = Wx.Of("/Music/a.mp3"), absent = Wx.Of("/Music/b.mp3");
+        CiPhoneDetectThread thread = default(CiPhoneDetectThread);
+        try
+        {
+            fixed (CAmdConnection* connection = &Module1.pu)
+            {
+                Environment.SetEnvironmentVariable("PHONE_FOLDER", phone);
+                Module1.eaq(&thread);
+                Assert.True(Module1.duy(connection, &present));
+                Assert.False(Module1.duy(connection, &absent));
+                Assert.Equal(5, Module1.duz(connection, &present));
+                Module1.dud();
+                Assert.Equal(-1, Module1.duz(connection, &present));
+
+                Module1.eaq(&thread);
+                Environment.SetEnvironmentVariable("PHONE_FOLDER", null);
+                Module1.eaq(&thread);
+                Assert.False(Module1.duy(connection, &present));
+            }
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PHONE_FOLDER", null);
+            Directory.Delete(phone, true);
+        }
+    }
+}

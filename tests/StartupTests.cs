@@ -1,0 +1,97 @@
+using System;
+using System.Reflection;
+using iCopyBot;
+using Xunit;
+
+// The module keeps process-wide state (heap, logging, phone connection): its tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public unsafe class StartupTests
+{
+    // Runs in a new application domain, where the module starts on first use.
+    public class InDomain : MarshalByRefObject
+    {
+        static void Ran()
+        {
+            Environment.SetEnvironmentVariable("EXIT_RUNS", Environment.GetEnvironmentVariable("EXIT_RUNS") + "x");
+        }
+
+        public string Start(bool raiseTwice)
+        {
+            string state = Module1.pe + " " + Module1.pq + " " + Module1.dmm();
+            // More than the first 128-byte block holds.
+            for (int i = 0; i < 20; i++)
+            {
+                Module1._atexit_m(&Ran);
+            }
+            if (raiseTwice)
+            {
+                Module1.dly(null, EventArgs.Empty);
+                Module1.dly(null, EventArgs.Empty);
+                state += " " + Module1.dmm();
+            }
+            return state;
+        }
+
+        public string FailStart()
+        {
+            Module1.pn = false;
+            Module1.__native_dllmain_reason = 1U;
+            LanguageSupport l;
+            Module1.dmb(&l);
+            try
+            {
+                Module1.dma(&l);
+                return "started";
+            }
+            catch (InvalidOperationException e)
+            {
+                return e.Message + Module1.pq;
+            }
+            finally
+            {
+                Module1.dmc(&l);
+            }
+        }
+    }
+
+    static string InNewDomain(Func<InDomain, string> job)
+    {
+        AppDomain domain = AppDomain.CreateDomain("module", null, AppDomain.CurrentDomain.SetupInformation);
+        try
+        {
+            return job((InDomain)domain.CreateInstanceAndUnwrap(typeof(InDomain).Assembly.FullName, typeof(InDomain).FullName));
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
+    }
+
+    [Fact]
+    public void StartsOnFirstUseAndRunsItsExitListOnceWhenTheDomainUnloads()
+    {
+        Environment.SetEnvironmentVariable("EXIT_RUNS", null);
+        Assert.Equal("1 1 True", InNewDomain(d => d.Start(false)));
+        Assert.Equal(new string('x', 20), Environment.GetEnvironmentVariable("EXIT_RUNS"));
+
+        Environment.SetEnvironmentVariable("EXIT_RUNS", null);
+        Assert.Equal("1 1 True False", InNewDomain(d => d.Start(true)));
+        Assert.Equal(new string('x', 20), Environment.GetEnvironmentVariable("EXIT_RUNS"));
+    }
+
+    [Fact]
+    public void AFailedStartUpStepSurfacesWithItsMessageAndUndoesTheCount()
+    {
+        Assert.Equal("The C++ module failed to load while attempting to initialize the default appdomain.\n1",
+            InNewDomain(d => d.FailStart()));
+    }
+
+    [Fact]
+    public void ResolvesAMethodTokenToACallableFunction()
+    {
+        int token = typeof(Module1).GetMethod("HexToNum", BindingFlags.Static | BindingFlags.NonPublic).MetadataToken;
+        delegate*<char, char> hexToNum = (delegate*<char, char>)Module1.dnd((delegate*<void*>)(void*)token);
+        Assert.Equal('\u000b', hexToNum('b'));
+    }
+}
