@@ -1,4 +1,3 @@
-using System;
 using System.Runtime.InteropServices;
 
 namespace iCopyBot
@@ -40,13 +39,11 @@ namespace iCopyBot
 
         internal static unsafe int duo(CAmdConnection* c, wxString* filename)
         {
-            int num = *(int*)c;
-            if (num == 0)
+            if (*(int*)c == 0)
             {
                 return -1;
             }
-            string phone = (string)GCHandle.FromIntPtr(new IntPtr(num)).Target;
-            return (int)PhoneDevice.FileSize(phone, new string(dwg(filename)));
+            return (int)PhoneDevice.FileSize(dmg((_GCHandle_*)c), new string(dwg(filename)));
         }
 
         internal static unsafe void dvb()
@@ -61,7 +58,7 @@ namespace iCopyBot
             {
                 if (*(int*)c == 0)
                 {
-                    *(int*)c = (int)GCHandle.ToIntPtr(GCHandle.Alloc(phone));
+                    dmf(dmd((_GCHandle_*)c), phone);
                 }
             }
         }
@@ -70,11 +67,9 @@ namespace iCopyBot
         {
             fixed (CAmdConnection* c = &pu)
             {
-                int num = *(int*)c;
-                if (num != 0)
+                if (*(int*)c != 0)
                 {
-                    GCHandle.FromIntPtr(new IntPtr(num)).Free();
-                    *(int*)c = 0;
+                    dme((_GCHandle_*)c);
                 }
             }
         }
