@@ -1,7 +1,8 @@
 // Stand-in for the C runtime and the Windows calls the module makes: a heap, wcsncpy, the exit and
 // pointer-encoding hooks, WideCharToMultiByte and SendMessageW. The module keeps heap pointers in
-// 4-byte slots, so the heap is one region mapped below 2 GB; each block has its size in the 8 bytes
-// before it, and a freed block is handed out again for the next request of that size.
+// 4-byte slots, so the heap is one region mapped below 2 GB for each application domain (statics are
+// per domain); each block has its size in the 8 bytes before it, and a freed block is handed out
+// again for the next request of that size.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -14,12 +15,31 @@ namespace iCopyBot
     internal partial class Module1
     {
         const int heapSize = 64 << 20;
-        static unsafe byte* heapTop = (byte*)mmap((void*)0x10000000, (UIntPtr)heapSize, 3, 0x22, -1, IntPtr.Zero);
-        static unsafe readonly byte* heapEnd = heapTop + heapSize;
+        static unsafe byte* heapTop = mapLow();
+        static unsafe readonly byte* heapEnd = heapTop == null ? null : heapTop + heapSize;
         static readonly Dictionary<uint, Stack<IntPtr>> freeBlocks = new Dictionary<uint, Stack<IntPtr>>();
 
         [DllImport("libc")]
         static extern unsafe void* mmap(void* addr, UIntPtr length, int prot, int flags, int fd, IntPtr offset);
+
+        [DllImport("libc")]
+        static extern unsafe int munmap(void* addr, UIntPtr length);
+
+        // The first free region from 256 MB up that ends below 2 GB; another domain's heap may
+        // already stand at a lower one. None left: an empty heap, whose calloc returns null.
+        static unsafe byte* mapLow()
+        {
+            for (long at = 0x10000000; at + heapSize <= 0x80000000L; at += heapSize)
+            {
+                byte* p = (byte*)mmap((void*)at, (UIntPtr)heapSize, 3, 0x22, -1, IntPtr.Zero);
+                if (p == (byte*)at)
+                {
+                    return p;
+                }
+                munmap(p, (UIntPtr)heapSize);
+            }
+            return null;
+        }
 
         internal static unsafe void* calloc(uint num, uint size)
         {

@@ -18,7 +18,9 @@ public unsafe class StartupTests
 
         public string Start(bool raiseTwice)
         {
-            string state = Module1.pe + " " + Module1.pq + " " + Module1.dmm();
+            // This domain's heap too lies below 2 GB, where a 4-byte slot holds its blocks.
+            long block = (long)Module1.calloc(1U, 8U);
+            string state = Module1.pe + " " + Module1.pq + " " + Module1.dmm() + " " + (block == (int)block);
             // More than the first 128-byte block holds.
             for (int i = 0; i < 20; i++)
             {
@@ -71,12 +73,13 @@ public unsafe class StartupTests
     [Fact]
     public void StartsOnFirstUseAndRunsItsExitListOnceWhenTheDomainUnloads()
     {
+        Module1.free(Module1.calloc(1U, 8U));
         Environment.SetEnvironmentVariable("EXIT_RUNS", null);
-        Assert.Equal("1 1 True", InNewDomain(d => d.Start(false)));
+        Assert.Equal("1 1 True True", InNewDomain(d => d.Start(false)));
         Assert.Equal(new string('x', 20), Environment.GetEnvironmentVariable("EXIT_RUNS"));
 
         Environment.SetEnvironmentVariable("EXIT_RUNS", null);
-        Assert.Equal("1 1 True False", InNewDomain(d => d.Start(true)));
+        Assert.Equal("1 1 True True False", InNewDomain(d => d.Start(true)));
         Assert.Equal(new string('x', 20), Environment.GetEnvironmentVariable("EXIT_RUNS"));
     }
 
