@@ -73,6 +73,7 @@ public unsafe class StartupTests
     [Fact]
     public void StartsOnFirstUseAndRunsItsExitListOnceWhenTheDomainUnloads()
     {
+        // This domain maps its heap first, so the new domain has to find a region of its own.
         Module1.free(Module1.calloc(1U, 8U));
         Environment.SetEnvironmentVariable("EXIT_RUNS", null);
         Assert.Equal("1 1 True True", InNewDomain(d => d.Start(false)));
