@@ -8,7 +8,7 @@ internal static unsafe class Program
 {
     private static void Main(string[] args)
     {
-        Console.WriteLine("module started: " + (Module1.pe == 1U));
+        Console.WriteLine("module started: " + (Module1.domainStarted == 1U));
 
         wxString text = default(wxString), second = default(wxString);
         fixed (char* first = args[0] + " ", word = args[1])

@@ -43,7 +43,7 @@ namespace iCopyBot
             {
                 return -1;
             }
-            return (int)PhoneDevice.FileSize(dmg((_GCHandle_*)c), new string(dwg(filename)));
+            return (int)PhoneDevice.FileSize(GetHandleTarget((_GCHandle_*)c), new string(dwg(filename)));
         }
 
         internal static unsafe void dvb()
@@ -58,7 +58,7 @@ namespace iCopyBot
             {
                 if (*(int*)c == 0)
                 {
-                    dmf(dmd((_GCHandle_*)c), phone);
+                    SetHandleTarget(AllocHandle((_GCHandle_*)c), phone);
                 }
             }
         }
@@ -69,7 +69,7 @@ namespace iCopyBot
             {
                 if (*(int*)c != 0)
                 {
-                    dme((_GCHandle_*)c);
+                    FreeHandle((_GCHandle_*)c);
                 }
             }
         }

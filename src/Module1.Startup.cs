@@ -31,147 +31,147 @@ namespace iCopyBot
     internal partial class Module1
     {
         // Domain start-up finished; domain torn down; this is the default domain.
-        internal static uint pe;
-        internal static int os;
-        internal static bool ox;
+        internal static uint domainStarted;
+        internal static int domainTornDown;
+        internal static bool isDefaultDomain;
         internal static Progress.State ph, pc, pk, ov;
         // Per-process part up; native part up; native part started by this module; domains loaded.
-        internal static bool pn, pp, pt;
-        internal static int pq;
+        internal static bool processPartStarted, nativePartStarted, nativeStartedHere;
+        internal static int loadedDomains;
         // Never set: no DllMain runs here.
         internal static uint __native_dllmain_reason = 4294967295U, __native_vcclrit_reason = 4294967295U;
         internal static __enative_startup_state __native_startup_state;
         // The module lock's handle and its reference count.
-        internal static unsafe void* qa;
-        internal static int qb;
+        internal static unsafe void* lockHandle;
+        internal static int lockReferences;
         // Process and domain exit lists: capacity in 4-byte entries, start and end.
-        internal static uint px, __exit_list_size_app_domain;
-        internal static unsafe void* py, pz, __onexitbegin_app_domain, __onexitend_app_domain;
+        internal static uint __exit_list_size, __exit_list_size_app_domain;
+        internal static unsafe void* __onexitbegin_m, __onexitend_m, __onexitbegin_app_domain, __onexitend_app_domain;
 
         static unsafe Module1()
         {
-            dlh();
-            dli();
-            dlj();
+            InitializeDomainStarted();
+            InitializeDomainTornDown();
+            InitializeIsDefaultDomain();
             dlk();
             dll();
             dlm();
             dln();
             LanguageSupport l;
-            dmb(&l);
+            ConstructLanguageSupport(&l);
             try
             {
-                dma(&l);
+                StartModule(&l);
             }
             finally
             {
-                dmc(&l);
+                DestroyLanguageSupport(&l);
             }
         }
 
-        internal static unsafe void dlu(LanguageSupport* c)
+        internal static unsafe void StartDomain(LanguageSupport* c)
         {
-            ox = AppDomain.CurrentDomain.IsDefaultAppDomain();
-            if (dlf())
+            isDefaultDomain = AppDomain.CurrentDomain.IsDefaultAppDomain();
+            if (DefaultDomainNeedsInitialization())
             {
-                dlp(c);
+                InitializeDefaultDomain(c);
             }
             _initatexit_app_domain();
-            pe = 1U;
-            dlt(c);
+            domainStarted = 1U;
+            RegisterForUnload(c);
         }
 
-        internal static void dlg()
+        internal static void StartNativeAndProcessParts()
         {
-            if (!dlb())
+            if (!IsSafeForManagedCode())
             {
                 throw new InvalidOperationException("Managed code cannot start during DLL attach or detach.");
             }
-            pp = true;
+            nativePartStarted = true;
             if (__native_startup_state == __enative_startup_state.__uninitialized)
             {
                 // The module's native initializers are its managed statics, already run by now.
-                pt = true;
+                nativeStartedHere = true;
                 __native_startup_state = __enative_startup_state.__initialized;
             }
             _initatexit_m();
             duc();
-            pn = true;
+            processPartStarted = true;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static bool dld()
+        internal static bool HasPerProcessPart()
         {
             return true;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static bool dle()
+        internal static bool HasNativePart()
         {
             return true;
         }
 
-        internal static unsafe void dlx()
+        internal static unsafe void UninitializeLastDomain()
         {
-            if (pn || pp)
+            if (processPartStarted || nativePartStarted)
             {
-                dlw(null);
+                UninitializeDefaultDomain(null);
             }
         }
 
-        internal static unsafe void dmj(object value)
+        internal static unsafe void SetLockObject(object value)
         {
-            if (qa == null)
+            if (lockHandle == null)
             {
-                qa = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
+                lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
                 return;
             }
-            GCHandle gchandle = GCHandle.FromIntPtr(new IntPtr(qa));
+            GCHandle gchandle = GCHandle.FromIntPtr(new IntPtr(lockHandle));
             gchandle.Target = value;
         }
 
-        internal static object dmk()
+        internal static object GetLockObject()
         {
-            ValueType handle = dmi();
+            ValueType handle = GetLockHandle();
             return handle == null ? null : ((GCHandle)handle).Target;
         }
 
-        internal static unsafe void dml()
+        internal static unsafe void FreeLockHandle()
         {
-            if (qa != null)
+            if (lockHandle != null)
             {
-                GCHandle.FromIntPtr(new IntPtr(qa)).Free();
-                qa = null;
+                GCHandle.FromIntPtr(new IntPtr(lockHandle)).Free();
+                lockHandle = null;
             }
         }
 
         internal static unsafe int _atexit_m(delegate*<void> func)
         {
             int result = -1;
-            if (dmo())
+            if (EnterLock())
             {
-                if (py != null)
+                if (__onexitbegin_m != null)
                 {
-                    long used = (byte*)pz - (byte*)py;
-                    // The block holds px entries of 4 bytes; an entry here is pointer-sized.
-                    if (used + sizeof(void*) > px * 4L)
+                    long used = (byte*)__onexitend_m - (byte*)__onexitbegin_m;
+                    // The block holds __exit_list_size entries of 4 bytes; an entry here is pointer-sized.
+                    if (used + sizeof(void*) > __exit_list_size * 4L)
                     {
-                        py = Marshal.ReAllocHGlobal(new IntPtr(py), new IntPtr(px * 8L)).ToPointer();
-                        pz = (byte*)py + used;
-                        px *= 2U;
+                        __onexitbegin_m = Marshal.ReAllocHGlobal(new IntPtr(__onexitbegin_m), new IntPtr(__exit_list_size * 8L)).ToPointer();
+                        __onexitend_m = (byte*)__onexitbegin_m + used;
+                        __exit_list_size *= 2U;
                     }
-                    *(void**)pz = _encode_pointer(func);
-                    pz = (void**)pz + 1;
+                    *(void**)__onexitend_m = _encode_pointer(func);
+                    __onexitend_m = (void**)__onexitend_m + 1;
                     result = 0;
                 }
-                dmp();
+                ExitLock();
             }
             return result;
         }
 
         internal static unsafe void _exit_callback()
         {
-            _run_exit_list(ref py, ref pz);
+            _run_exit_list(ref __onexitbegin_m, ref __onexitend_m);
         }
 
         internal static unsafe void _app_exit_callback()
@@ -193,21 +193,21 @@ namespace iCopyBot
             }
             Marshal.FreeHGlobal(new IntPtr(begin));
             begin = end = null;
-            dmr();
+            ReleaseLockReference();
         }
 
-        internal static void fag(string message, Exception innerException)
+        internal static void ThrowLoadError(string message, Exception innerException)
         {
             throw new InvalidOperationException(message, innerException);
         }
 
-        internal static void fai(Exception innerException, Exception nestedException)
+        internal static void ThrowUndoLoadError(Exception innerException, Exception nestedException)
         {
             throw new AggregateException("The module failed to load, and undoing the load failed too.\n",
                 Array.FindAll(new[] { innerException, nestedException }, e => e != null));
         }
 
-        internal static void faj(EventHandler handler)
+        internal static void RegisterUnloadHandler(EventHandler handler)
         {
             AppDomain.CurrentDomain.DomainUnload += handler;
             AppDomain.CurrentDomain.ProcessExit += handler;

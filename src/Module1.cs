@@ -10,7 +10,7 @@ namespace iCopyBot
     internal partial class Module1
     {
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static bool dlb()
+        internal static bool IsSafeForManagedCode()
         {
             // 4294967295 (uint.MaxValue) marks a reason that was never set; in that state, and
             // whenever the vcclrit reason is set, this reports true.
@@ -27,31 +27,31 @@ namespace iCopyBot
             return !(__native_dllmain_reason == 1U || __native_dllmain_reason == 0U);
         }
         
-        internal static unsafe int dlc(void* cookie)
+        internal static unsafe int DoNothing(void* cookie)
         {
             GC.KeepAlive(int.MaxValue);
             return 0;
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static bool dlf()
+        internal static bool DefaultDomainNeedsInitialization()
         {
-            return dld() && !pn || dle() && !pp && __native_startup_state == __enative_startup_state.__uninitialized;
+            return HasPerProcessPart() && !processPartStarted || HasNativePart() && !nativePartStarted && __native_startup_state == __enative_startup_state.__uninitialized;
         }
         
-        internal static unsafe void dlh()
+        internal static unsafe void InitializeDomainStarted()
         {
-            pe = 0u;
+            domainStarted = 0u;
         }
         
-        internal static unsafe void dli()
+        internal static unsafe void InitializeDomainTornDown()
         {
-            os = 0;
+            domainTornDown = 0;
         }
         
-        internal static unsafe void dlj()
+        internal static unsafe void InitializeIsDefaultDomain()
         {
-            ox = false;
+            isDefaultDomain = false;
         }
         
         internal static unsafe void dlk()
@@ -74,57 +74,57 @@ namespace iCopyBot
             ov = Progress.State.Indeterminate;
         }
         
-        internal static unsafe void dlp(LanguageSupport* c)
+        internal static unsafe void InitializeDefaultDomain(LanguageSupport* c)
         {
-            dmf((_GCHandle_*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-            dlg();
+            SetHandleTarget((_GCHandle_*)c, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+            StartNativeAndProcessParts();
         }
         
         [DebuggerStepThrough]
-        internal static unsafe void dlt(LanguageSupport* c)
+        internal static unsafe void RegisterForUnload(LanguageSupport* c)
         {
-            dmf((_GCHandle_*)c, "The C++ module failed to load during registration for the unload events.\n");
-            faj(new EventHandler(dly));
+            SetHandleTarget((_GCHandle_*)c, "The C++ module failed to load during registration for the unload events.\n");
+            RegisterUnloadHandler(new EventHandler(OnDomainUnload));
         }
         
-        internal static void dlv()
+        internal static void RunDomainExitList()
         {
             _app_exit_callback();
         }
         
-        internal static unsafe int dlw(void* cookie)
+        internal static unsafe int UninitializeDefaultDomain(void* cookie)
         {
             _exit_callback();
-            pn = false;
+            processPartStarted = false;
             // The C runtime exit runs only if this module started it; the startup state is then
             // reset so a later load initializes again.
-            if (pt)
+            if (nativeStartedHere)
             {
                 _cexit();
                 __native_startup_state = __enative_startup_state.__uninitialized;
-                pt = false;
+                nativeStartedHere = false;
             }
-            pp = false;
+            nativePartStarted = false;
             return 0;
         }
         
         [PrePrepareMethod]
         [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-        internal static unsafe void dly(object source, EventArgs arguments)
+        internal static unsafe void OnDomainUnload(object source, EventArgs arguments)
         {
             // Interlocked.Exchange makes the exit callbacks run at most once, even if several
             // unload events fire.
-            if (pe != 0U)
+            if (domainStarted != 0U)
             {
-                if (Interlocked.Exchange(ref os, 1) == 0)
+                if (Interlocked.Exchange(ref domainTornDown, 1) == 0)
                 {
                     // Decrement of the shared load count; the final teardown runs only for the
                     // last user, after this domain's exit callbacks.
-                    bool flag2 = Interlocked.Decrement(ref pq) == 0;
+                    bool flag2 = Interlocked.Decrement(ref loadedDomains) == 0;
                     _app_exit_callback();
                     if (flag2)
                     {
-                        dlx();
+                        UninitializeLastDomain();
                     }
                 }
             }
@@ -132,36 +132,36 @@ namespace iCopyBot
         
         [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
         [DebuggerStepThrough]
-        internal static unsafe void dlz(LanguageSupport* c, Exception innerException)
+        internal static unsafe void UndoFailedStart(LanguageSupport* c, Exception innerException)
         {
             try
             {
-                bool flag3 = Interlocked.Decrement(ref pq) == 0;
-                dlv();
+                bool flag3 = Interlocked.Decrement(ref loadedDomains) == 0;
+                RunDomainExitList();
                 if (flag3)
                 {
-                    dlx();
+                    UninitializeLastDomain();
                 }
             }
             catch (Exception obj)
             {
-                fai(innerException, obj);
+                ThrowUndoLoadError(innerException, obj);
             }
             catch
             {
-                fai(innerException, null);
+                ThrowUndoLoadError(innerException, null);
             }
         }
         
         [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
         [DebuggerStepThrough]
-        internal static unsafe void dma(LanguageSupport* c)
+        internal static unsafe void StartModule(LanguageSupport* c)
         {
             bool lockTaken = false;
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
-                dmf((_GCHandle_*)c, "The C++ module failed to load.\n");
+                SetHandleTarget((_GCHandle_*)c, "The C++ module failed to load.\n");
                 RuntimeHelpers.PrepareConstrainedRegions();
                 // The increment sits in a finally of a constrained region so it cannot be
                 // interrupted part way. lockTaken then tells the catch whether the count must be
@@ -171,54 +171,55 @@ namespace iCopyBot
                 }
                 finally
                 {
-                    Interlocked.Increment(ref pq);
+                    Interlocked.Increment(ref loadedDomains);
                     lockTaken = true;
                 }
-                dlu(c);
+                StartDomain(c);
             }
             catch (Exception obj)
             {
                 if (lockTaken)
                 {
-                    dlz(c, obj);
+                    UndoFailedStart(c, obj);
                 }
-                // Rethrows using the message stored in the handle by the most recent dmf call, so
-                // the error names the step that failed.
-                fag(dmg((_GCHandle_*)c), obj);
+                // Rethrows using the message stored in the handle by the most recent SetHandleTarget
+                // call, so the error names the step that failed.
+                ThrowLoadError(GetHandleTarget((_GCHandle_*)c), obj);
             }
             catch
             {
                 if (lockTaken)
                 {
-                    dlz(c, null);
+                    UndoFailedStart(c, null);
                 }
-                fag(dmg((_GCHandle_*)c), null);
+                ThrowLoadError(GetHandleTarget((_GCHandle_*)c), null);
             }
         }
         
-        internal static unsafe LanguageSupport* dmb(LanguageSupport* c)
+        internal static unsafe LanguageSupport* ConstructLanguageSupport(LanguageSupport* c)
         {
-            dmd((_GCHandle_*)c);
+            AllocHandle((_GCHandle_*)c);
             return c;
         }
         
-        internal static unsafe void dmc(LanguageSupport* c)
+        internal static unsafe void DestroyLanguageSupport(LanguageSupport* c)
         {
-            dme((_GCHandle_*)c);
+            FreeHandle((_GCHandle_*)c);
         }
         
         [DebuggerStepThrough]
-        internal static unsafe _GCHandle_* dmd(_GCHandle_* c)
+        internal static unsafe _GCHandle_* AllocHandle(_GCHandle_* c)
         {
-            // Allocates a normal handle with no target; dmf later stores the current message in
-            // it. The handle value is stored in the first 4 bytes, which assumes a 32-bit process.
+            // Allocates a normal handle with no target; SetHandleTarget later stores the current
+            // message in it. The handle value is stored in the first 4 bytes, which assumes a 32-bit
+            // process.
             IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
             *(int*)c = (int)intPtr.ToPointer();
             return c;
         }
         
         [DebuggerStepThrough]
-        internal static unsafe void dme(_GCHandle_* c)
+        internal static unsafe void FreeHandle(_GCHandle_* c)
         {
             IntPtr intPtr = new IntPtr(*(int*)c);
             GCHandle gchandle = (GCHandle)intPtr;
@@ -228,7 +229,7 @@ namespace iCopyBot
         }
         
         [DebuggerStepThrough]
-        internal static unsafe _GCHandle_* dmf(_GCHandle_* c, string t)
+        internal static unsafe _GCHandle_* SetHandleTarget(_GCHandle_* c, string t)
         {
             IntPtr intPtr = new IntPtr(*(int*)c);
             GCHandle gchandle = (GCHandle)intPtr;
@@ -236,7 +237,7 @@ namespace iCopyBot
             return c;
         }
         
-        internal static unsafe string dmg(_GCHandle_* c)
+        internal static unsafe string GetHandleTarget(_GCHandle_* c)
         {
             IntPtr intPtr = new IntPtr(*(int*)c);
             GCHandle gchandle = (GCHandle)intPtr;
@@ -244,11 +245,11 @@ namespace iCopyBot
         }
         
         [DebuggerStepThrough]
-        internal static unsafe ValueType dmi()
+        internal static unsafe ValueType GetLockHandle()
         {
-            if (qa != null)
+            if (lockHandle != null)
             {
-                IntPtr intPtr = new IntPtr(qa);
+                IntPtr intPtr = new IntPtr(lockHandle);
                 return (ValueType)GCHandle.FromIntPtr(intPtr);
             }
             return null;
@@ -256,34 +257,34 @@ namespace iCopyBot
         
         [DebuggerStepThrough]
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static bool dmm()
+        internal static bool LockExists()
         {
-            return dmk() != null;
+            return GetLockObject() != null;
         }
         
         [DebuggerStepThrough]
-        internal static unsafe void dmn()
+        internal static unsafe void AddLockReference()
         {
             // The first caller creates the lock object and resets the count to 0; every call,
-            // including the first, adds one reference that dmr releases.
-            if (!dmm())
+            // including the first, adds one reference that ReleaseLockReference releases.
+            if (!LockExists())
             {
                 object obj = new object();
-                qa = null;
-                dmj(obj);
-                qb = 0;
+                lockHandle = null;
+                SetLockObject(obj);
+                lockReferences = 0;
             }
-            qb++;
+            lockReferences++;
         }
         
         [DebuggerStepThrough]
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static bool dmo()
+        internal static bool EnterLock()
         {
             bool result = false;
-            if (dmm())
+            if (LockExists())
             {
-                Monitor.Enter(dmk());
+                Monitor.Enter(GetLockObject());
                 result = true;
             }
             return result;
@@ -291,12 +292,12 @@ namespace iCopyBot
         
         [return: MarshalAs(UnmanagedType.U1)]
         [DebuggerStepThrough]
-        internal static bool dmp()
+        internal static bool ExitLock()
         {
             bool result = false;
-            if (dmm())
+            if (LockExists())
             {
-                Monitor.Exit(dmk());
+                Monitor.Exit(GetLockObject());
                 result = true;
             }
             return result;
@@ -304,20 +305,20 @@ namespace iCopyBot
         
         [return: MarshalAs(UnmanagedType.U1)]
         [DebuggerStepThrough]
-        internal static bool dmq()
+        internal static bool InitializeLock()
         {
-            dmn();
-            return dmm();
+            AddLockReference();
+            return LockExists();
         }
         
         [DebuggerStepThrough]
-        internal static void dmr()
+        internal static void ReleaseLockReference()
         {
-            qb--;
-            // Once the last reference is released, dml runs.
-            if (qb == 0)
+            lockReferences--;
+            // Once the last reference is released, FreeLockHandle runs.
+            if (lockReferences == 0)
             {
-                dml();
+                FreeLockHandle();
             }
         }
         
@@ -326,14 +327,14 @@ namespace iCopyBot
         {
             bool flag = true;
             int result = 0;
-            if (dmq() == flag)
+            if (InitializeLock() == flag)
             {
                 // 128 bytes holds 32 entries of 4-byte function pointers, which matches the list
                 // size of 32. The start and end are the same encoded pointer, so the list begins
                 // empty.
                 IntPtr intPtr = Marshal.AllocHGlobal(128);
-                pz = (py = (delegate*<void>*)_encode_pointer(intPtr.ToPointer()));
-                px = 32U;
+                __onexitend_m = (__onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer()));
+                __exit_list_size = 32U;
                 result = 1;
             }
             return result;
@@ -343,7 +344,7 @@ namespace iCopyBot
         internal static unsafe int _initatexit_app_domain()
         {
             bool flag = true;
-            if (dmq() == flag)
+            if (InitializeLock() == flag)
             {
                 IntPtr intPtr = Marshal.AllocHGlobal(128);
                 __onexitend_app_domain = (__onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(intPtr.ToPointer()));
@@ -353,15 +354,15 @@ namespace iCopyBot
         }
         
         [DebuggerStepThrough]
-        internal static ModuleHandle dnc()
+        internal static ModuleHandle ThisModuleHandle()
         {
             return typeof(ThisModule).Module.ModuleHandle;
         }
         
         [DebuggerStepThrough]
-        internal static unsafe delegate*<void*> dnd(delegate*<void*> methodToken)
+        internal static unsafe delegate*<void*> FunctionFromToken(delegate*<void*> methodToken)
         {
-            return (delegate*<void*>)dnc().ResolveMethodHandle((int)methodToken).GetFunctionPointer().ToPointer();
+            return (delegate*<void*>)ThisModuleHandle().ResolveMethodHandle((int)methodToken).GetFunctionPointer().ToPointer();
         }
         
         internal static unsafe uint wxStrlen(char* s)

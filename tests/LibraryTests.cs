@@ -23,7 +23,7 @@ public unsafe class LibraryTests
 
         iTlibX.Playlist playlist = new iTlibX.Playlist();
         iq list;
-        Module1.dmd((_GCHandle_*)&list);
+        Module1.AllocHandle((_GCHandle_*)&list);
         Module1.dxw(&list, playlist);
         Assert.Same(playlist, Module1.dxx(&list));
         Assert.Same(playlist, Module1.dxy(&list));

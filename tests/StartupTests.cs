@@ -20,7 +20,7 @@ public unsafe class StartupTests
         {
             // This domain's heap too lies below 2 GB, where a 4-byte slot holds its blocks.
             long block = (long)Module1.calloc(1U, 8U);
-            string state = Module1.pe + " " + Module1.pq + " " + Module1.dmm() + " " + (block == (int)block);
+            string state = Module1.domainStarted + " " + Module1.loadedDomains + " " + Module1.LockExists() + " " + (block == (int)block);
             // More than the first 128-byte block holds.
             for (int i = 0; i < 20; i++)
             {
@@ -28,31 +28,31 @@ public unsafe class StartupTests
             }
             if (raiseTwice)
             {
-                Module1.dly(null, EventArgs.Empty);
-                Module1.dly(null, EventArgs.Empty);
-                state += " " + Module1.dmm();
+                Module1.OnDomainUnload(null, EventArgs.Empty);
+                Module1.OnDomainUnload(null, EventArgs.Empty);
+                state += " " + Module1.LockExists();
             }
             return state;
         }
 
         public string FailStart()
         {
-            Module1.pn = false;
+            Module1.processPartStarted = false;
             Module1.__native_dllmain_reason = 1U;
             LanguageSupport l;
-            Module1.dmb(&l);
+            Module1.ConstructLanguageSupport(&l);
             try
             {
-                Module1.dma(&l);
+                Module1.StartModule(&l);
                 return "started";
             }
             catch (InvalidOperationException e)
             {
-                return e.Message + Module1.pq;
+                return e.Message + Module1.loadedDomains;
             }
             finally
             {
-                Module1.dmc(&l);
+                Module1.DestroyLanguageSupport(&l);
             }
         }
     }
@@ -95,7 +95,7 @@ public unsafe class StartupTests
     public void ResolvesAMethodTokenToACallableFunction()
     {
         int token = typeof(Module1).GetMethod("HexToNum", BindingFlags.Static | BindingFlags.NonPublic).MetadataToken;
-        delegate*<char, char> hexToNum = (delegate*<char, char>)Module1.dnd((delegate*<void*>)(void*)token);
+        delegate*<char, char> hexToNum = (delegate*<char, char>)Module1.FunctionFromToken((delegate*<void*>)(void*)token);
         Assert.Equal('\u000b', hexToNum('b'));
     }
 }
