@@ -13,19 +13,19 @@ internal static unsafe class Program
         wxString text = default(wxString), second = default(wxString);
         fixed (char* first = args[0] + " ", word = args[1])
         {
-            Module1.dnq(&text, first);
-            Module1.dnq(&second, word);
+            Module1.StringAssign(&text, first);
+            Module1.StringAssign(&second, word);
         }
-        Module1.dnu(&text, &second);
-        Console.WriteLine("built: \"" + new string(Module1.dnp(&text)) + "\", length " + Module1.dnt(&text));
-        Console.WriteLine("\"" + args[1] + "\" found at " + Module1.dnr(&text, &second));
+        Module1.StringAppend(&text, &second);
+        Console.WriteLine("built: \"" + new string(Module1.StringChars(&text)) + "\", length " + Module1.StringLength(&text));
+        Console.WriteLine("\"" + args[1] + "\" found at " + Module1.StringFind(&text, &second));
         fixed (char* both = args[0] + " " + args[1], alone = args[0])
         {
-            Console.WriteLine("equals \"" + args[0] + " " + args[1] + "\": " + Module1.dny(&text, both));
-            Console.WriteLine("equals \"" + args[0] + "\": " + Module1.dny(&text, alone));
+            Console.WriteLine("equals \"" + args[0] + " " + args[1] + "\": " + Module1.StringEquals(&text, both));
+            Console.WriteLine("equals \"" + args[0] + "\": " + Module1.StringEquals(&text, alone));
         }
 
-        Console.WriteLine("hash of \"" + new string(Module1.dnp(&text)) + "\": 0x" + Module1.dwz(Module1.dnp(&text)).ToString("x7"));
+        Console.WriteLine("hash of \"" + new string(Module1.StringChars(&text)) + "\": 0x" + Module1.HashKey(Module1.StringChars(&text)).ToString("x7"));
 
         byte[] group = Encoding.ASCII.GetBytes(args[2]);
         byte* decoded = stackalloc byte[3];

@@ -43,7 +43,7 @@ namespace iCopyBot
             {
                 return -1;
             }
-            return (int)PhoneDevice.FileSize(GetHandleTarget((_GCHandle_*)c), new string(dwg(filename)));
+            return (int)PhoneDevice.FileSize(GetHandleTarget((_GCHandle_*)c), new string(StringBuffer(filename)));
         }
 
         internal static unsafe void dvb()

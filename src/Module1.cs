@@ -392,63 +392,63 @@ namespace iCopyBot
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool dnf(wxUniChar* e, [MarshalAs(UnmanagedType.U2)] char c)
+        internal static unsafe bool UniCharEquals(wxUniChar* e, [MarshalAs(UnmanagedType.U2)] char c)
         {
             return *(int*)((void*)e) == (int)c;
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool dnl(wxString* c)
+        internal static unsafe bool StringIsEmpty(wxString* c)
         {
-            return fba((std.wstring*)c);
+            return WideIsEmpty((std.wstring*)c);
         }
         
-        internal static unsafe void dnm(wxString* c)
+        internal static unsafe void StringClear(wxString* c)
         {
-            faw((std.wstring*)c);
+            WideClear((std.wstring*)c);
         }
         
-        internal static unsafe wxUniChar* dno(wxString* c, wxUniChar* e, uint n)
+        internal static unsafe wxUniChar* StringCharAt(wxString* c, wxUniChar* e, uint n)
         {
-            dnn(c, e, n);
+            StringGetChar(c, e, n);
             return e;
         }
         
-        internal static unsafe char* dnp(wxString* c)
+        internal static unsafe char* StringChars(wxString* c)
         {
-            return fay((std.wstring*)c);
+            return WideChars((std.wstring*)c);
         }
         
-        internal static unsafe wxString* dnq(wxString* c, wxString* stringSrc)
+        internal static unsafe wxString* StringAssign(wxString* c, wxString* stringSrc)
         {
             if (c != stringSrc)
             {
-                fat((std.wstring*)c, (std.wstring*)stringSrc);
+                WideAssign((std.wstring*)c, (std.wstring*)stringSrc);
             }
             return c;
         }
         
-        internal static unsafe wxString* dnq(wxString* c, char* pwz)
+        internal static unsafe wxString* StringAssign(wxString* c, char* pwz)
         {
             if (pwz != null)
             {
-                fat((std.wstring*)c, pwz);
+                WideAssign((std.wstring*)c, pwz);
             }
             else
             {
-                dnm(c);
+                StringClear(c);
             }
             return c;
         }
         
-        internal static unsafe uint dnt(wxString* c)
+        internal static unsafe uint StringLength(wxString* c)
         {
-            return faz((std.wstring*)c);
+            return WideLength((std.wstring*)c);
         }
         
-        internal static unsafe wxString* dnu(wxString* c, wxString* s)
+        internal static unsafe wxString* StringAppend(wxString* c, wxString* s)
         {
-            fau((std.wstring*)c, (std.wstring*)s);
+            WideAppend((std.wstring*)c, (std.wstring*)s);
             return c;
         }
         
@@ -458,22 +458,22 @@ namespace iCopyBot
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool dny(wxString* y, char* x)
+        internal static unsafe bool StringEquals(wxString* y, char* x)
         {
-            return 0 == fdq(y, x);
+            return 0 == StringCompare(y, x);
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool dnz(wxString* s1, wxString* s2)
+        internal static unsafe bool StringDiffers(wxString* s1, wxString* s2)
         {
             // Strings of different lengths count as unequal without the content comparison; the
-            // equality overload at 898 uses the same shortcut.
-            return faz((std.wstring*)s1) != faz((std.wstring*)s2) || 0 != fdq(s1, s2);
+            // StringEquals overload for two strings uses the same shortcut.
+            return WideLength((std.wstring*)s1) != WideLength((std.wstring*)s2) || 0 != StringCompare(s1, s2);
         }
         
         internal static unsafe char* wxStrcpy(char* dest, wxString* src)
         {
-            char* ptr = fay((std.wstring*)src);
+            char* ptr = WideChars((std.wstring*)src);
             char* ptr2 = dest;
             short c;
             // Do-while copies the terminating zero as well; dest must have room for the source
@@ -491,7 +491,7 @@ namespace iCopyBot
         
         internal static unsafe char* wxStrncpy(char* dest, wxString* src, uint n)
         {
-            char* pszCopy = fay((std.wstring*)src);
+            char* pszCopy = WideChars((std.wstring*)src);
             return wcsncpy(dest, pszCopy, n);
         }
         
@@ -533,12 +533,12 @@ namespace iCopyBot
         
         internal static unsafe wxString* wxGetTranslation(wxString* str, wxString* domain)
         {
-            wxTranslations* ptr = fbe();
+            wxTranslations* ptr = CurrentTranslations();
             if (ptr != null)
             {
-                return fbf(ptr, str, domain);
+                return TranslateString(ptr, str, domain);
             }
-            return fbg(str);
+            return UntranslatedString(str);
         }
         
         internal static unsafe void dos(wxFile* c)
@@ -740,15 +740,15 @@ namespace iCopyBot
             wxString* ptr = (wxString*)((byte*)c + 268);
             if (filename != null)
             {
-                fat((std.wstring*)ptr, filename);
+                WideAssign((std.wstring*)ptr, filename);
                 return;
             }
-            faw((std.wstring*)ptr);
+            WideClear((std.wstring*)ptr);
         }
         
         internal static unsafe char* dwo(Song* c)
         {
-            return dwg((wxString*)((byte*)c + 268));
+            return StringBuffer((wxString*)((byte*)c + 268));
         }
         
         internal static unsafe void dws(im* c)
@@ -769,7 +769,7 @@ namespace iCopyBot
             }
         }
         
-        internal static unsafe uint dwz(char* arKey)
+        internal static unsafe uint HashKey(char* arKey)
         {
             char* ptr = arKey;
             if (*(short*)arKey != 0)
@@ -922,13 +922,13 @@ namespace iCopyBot
             return (iTlibX.Playlist)gchandle.Target;
         }
         
-        internal static unsafe int dnr(wxString* c, wxString* sub)
+        internal static unsafe int StringFind(wxString* c, wxString* sub)
         {
-            uint num = fbb((std.wstring*)c, (std.wstring*)sub, 0U);
+            uint num = WideFind((std.wstring*)c, (std.wstring*)sub, 0U);
             int result;
-            // Maps the not-found position value dkp to -1; any other position is returned cast to
+            // Maps the not-found position value npos to -1; any other position is returned cast to
             // int.
-            if (num == dkp)
+            if (num == npos)
             {
                 result = -1;
             }
@@ -939,16 +939,16 @@ namespace iCopyBot
             return result;
         }
         
-        internal static unsafe wxString* dye(wxString* c, uint nStart, uint nLen)
+        internal static unsafe wxString* StringRemove(wxString* c, uint nStart, uint nLen)
         {
-            fit((std.wstring*)c, nStart, nLen);
+            WideErase((std.wstring*)c, nStart, nLen);
             return c;
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool dny(wxString* s1, wxString* s2)
+        internal static unsafe bool StringEquals(wxString* s1, wxString* s2)
         {
-            return faz((std.wstring*)s1) == faz((std.wstring*)s2) && 0 == fdq(s1, s2);
+            return WideLength((std.wstring*)s1) == WideLength((std.wstring*)s2) && 0 == StringCompare(s1, s2);
         }
         
         internal static unsafe char* wxStrcpy(char* dest, char* src)
@@ -1172,9 +1172,9 @@ namespace iCopyBot
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool dnz(char* x, wxString* y)
+        internal static unsafe bool StringDiffers(char* x, wxString* y)
         {
-            return 0 != fdq(y, x);
+            return 0 != StringCompare(y, x);
         }
         
         internal static unsafe char* wxStrcat(char* dest, char* src)
@@ -1210,7 +1210,7 @@ namespace iCopyBot
         
         internal static unsafe char* wxStrcat(char* dest, wxString* src)
         {
-            char* ptr = fay((std.wstring*)src);
+            char* ptr = WideChars((std.wstring*)src);
             char* ptr2 = dest;
             if (*(short*)dest != 0)
             {

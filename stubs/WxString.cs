@@ -28,7 +28,7 @@ namespace iCopyBot
 
     internal partial class Module1
     {
-        internal const uint dkp = 4294967295U;
+        internal const uint npos = 4294967295U;
 
         static unsafe void wset(std.wstring* s, string v)
         {
@@ -50,25 +50,25 @@ namespace iCopyBot
 
         static unsafe string wget(std.wstring* s)
         {
-            return new string(fay(s), 0, (int)s->n);
+            return new string(WideChars(s), 0, (int)s->n);
         }
 
-        internal static unsafe void fat(std.wstring* c, std.wstring* r)
+        internal static unsafe void WideAssign(std.wstring* c, std.wstring* r)
         {
             wset(c, wget(r));
         }
 
-        internal static unsafe void fat(std.wstring* c, char* pwz)
+        internal static unsafe void WideAssign(std.wstring* c, char* pwz)
         {
             wset(c, new string(pwz));
         }
 
-        internal static unsafe void faw(std.wstring* c)
+        internal static unsafe void WideClear(std.wstring* c)
         {
             wset(c, "");
         }
 
-        internal static unsafe char* fay(std.wstring* c)
+        internal static unsafe char* WideChars(std.wstring* c)
         {
             if (c->p == null)
             {
@@ -77,63 +77,63 @@ namespace iCopyBot
             return c->p;
         }
 
-        internal static unsafe uint faz(std.wstring* c)
+        internal static unsafe uint WideLength(std.wstring* c)
         {
             return c->n;
         }
 
-        internal static unsafe void fau(std.wstring* c, std.wstring* r)
+        internal static unsafe void WideAppend(std.wstring* c, std.wstring* r)
         {
             wset(c, wget(c) + wget(r));
         }
 
-        internal static unsafe bool fba(std.wstring* c)
+        internal static unsafe bool WideIsEmpty(std.wstring* c)
         {
             return c->n == 0U;
         }
 
-        internal static unsafe uint fbb(std.wstring* c, std.wstring* sub, uint pos)
+        internal static unsafe uint WideFind(std.wstring* c, std.wstring* sub, uint pos)
         {
             int i = wget(c).IndexOf(wget(sub), (int)pos, StringComparison.Ordinal);
-            return i < 0 ? dkp : (uint)i;
+            return i < 0 ? npos : (uint)i;
         }
 
-        internal static unsafe void fit(std.wstring* c, uint pos, uint len)
+        internal static unsafe void WideErase(std.wstring* c, uint pos, uint len)
         {
             wset(c, wget(c).Remove((int)pos, (int)Math.Min(len, c->n - pos)));
         }
 
-        internal static unsafe int fdq(wxString* c, char* s)
+        internal static unsafe int StringCompare(wxString* c, char* s)
         {
             return Math.Sign(string.CompareOrdinal(wget((std.wstring*)c), new string(s)));
         }
 
-        internal static unsafe int fdq(wxString* c, wxString* s)
+        internal static unsafe int StringCompare(wxString* c, wxString* s)
         {
             return Math.Sign(string.CompareOrdinal(wget((std.wstring*)c), wget((std.wstring*)s)));
         }
 
-        internal static unsafe void dnn(wxString* c, wxUniChar* e, uint n)
+        internal static unsafe void StringGetChar(wxString* c, wxUniChar* e, uint n)
         {
-            *(int*)e = fay((std.wstring*)c)[n];
+            *(int*)e = WideChars((std.wstring*)c)[n];
         }
 
-        internal static unsafe char* dwg(wxString* c)
+        internal static unsafe char* StringBuffer(wxString* c)
         {
-            return fay((std.wstring*)c);
+            return WideChars((std.wstring*)c);
         }
 
-        internal static unsafe wxTranslations* fbe()
+        internal static unsafe wxTranslations* CurrentTranslations()
         {
             return null;
         }
 
-        internal static unsafe wxString* fbf(wxTranslations* t, wxString* str, wxString* domain)
+        internal static unsafe wxString* TranslateString(wxTranslations* t, wxString* str, wxString* domain)
         {
             return str;
         }
 
-        internal static unsafe wxString* fbg(wxString* str)
+        internal static unsafe wxString* UntranslatedString(wxString* str)
         {
             return str;
         }

@@ -9,7 +9,7 @@ internal static unsafe class Wx
         wxString s = default(wxString);
         fixed (char* p = text)
         {
-            Module1.dnq(&s, p);
+            Module1.StringAssign(&s, p);
         }
         return s;
     }
@@ -21,38 +21,38 @@ public unsafe class StringTests
     public void BuildsSearchesComparesAndClearsAString()
     {
         wxString s = Wx.Of("Hello"), tail = Wx.Of(" World"), word = Wx.Of("World"), none = Wx.Of("xyz");
-        Module1.dnu(&s, &tail);
-        Assert.Equal(11U, Module1.dnt(&s));
-        Assert.Equal(6, Module1.dnr(&s, &word));
-        Assert.Equal(-1, Module1.dnr(&s, &none));
+        Module1.StringAppend(&s, &tail);
+        Assert.Equal(11U, Module1.StringLength(&s));
+        Assert.Equal(6, Module1.StringFind(&s, &word));
+        Assert.Equal(-1, Module1.StringFind(&s, &none));
 
         wxString same = default(wxString), swapped = Wx.Of("Hello Wordl");
-        Module1.dnq(&same, &s);
-        Assert.True(Module1.dny(&s, &same));
-        Assert.False(Module1.dnz(&s, &same));
-        Assert.False(Module1.dny(&s, &swapped));
-        Assert.True(Module1.dnz(&s, &swapped));
-        Assert.True(Module1.dnz(&s, &word));
+        Module1.StringAssign(&same, &s);
+        Assert.True(Module1.StringEquals(&s, &same));
+        Assert.False(Module1.StringDiffers(&s, &same));
+        Assert.False(Module1.StringEquals(&s, &swapped));
+        Assert.True(Module1.StringDiffers(&s, &swapped));
+        Assert.True(Module1.StringDiffers(&s, &word));
         fixed (char* p = "Hello World", q = "Hello Wordl")
         {
-            Assert.True(Module1.dny(&s, p));
-            Assert.False(Module1.dnz(p, &s));
-            Assert.False(Module1.dny(&s, q));
-            Assert.True(Module1.dnz(q, &s));
+            Assert.True(Module1.StringEquals(&s, p));
+            Assert.False(Module1.StringDiffers(p, &s));
+            Assert.False(Module1.StringEquals(&s, q));
+            Assert.True(Module1.StringDiffers(q, &s));
         }
 
         wxUniChar c;
-        Assert.True(Module1.dnf(Module1.dno(&s, &c, 6U), 'W'));
-        Assert.False(Module1.dnf(&c, 'w'));
+        Assert.True(Module1.UniCharEquals(Module1.StringCharAt(&s, &c, 6U), 'W'));
+        Assert.False(Module1.UniCharEquals(&c, 'w'));
 
-        Module1.dye(&s, 0U, 6U);
-        Assert.Equal("World", new string(Module1.dnp(&s)));
-        Module1.dnq(&s, (char*)null);
-        Assert.True(Module1.dnl(&s));
-        Module1.dnu(&s, &word);
-        Module1.dnm(&s);
-        Assert.True(Module1.dnl(&s));
-        Assert.Equal("", new string(Module1.dnp(&s)));
+        Module1.StringRemove(&s, 0U, 6U);
+        Assert.Equal("World", new string(Module1.StringChars(&s)));
+        Module1.StringAssign(&s, (char*)null);
+        Assert.True(Module1.StringIsEmpty(&s));
+        Module1.StringAppend(&s, &word);
+        Module1.StringClear(&s);
+        Assert.True(Module1.StringIsEmpty(&s));
+        Assert.Equal("", new string(Module1.StringChars(&s)));
     }
 
     [Fact]
@@ -61,7 +61,7 @@ public unsafe class StringTests
         wxString heap = Wx.Of("abc");
         char* buffer = stackalloc char[8];
         // From the string's heap buffer into this stack buffer, far apart on a 64-bit host.
-        Assert.Equal("abc", new string(Module1.wxStrcpy(buffer, Module1.dnp(&heap))));
+        Assert.Equal("abc", new string(Module1.wxStrcpy(buffer, Module1.StringChars(&heap))));
         fixed (char* x = "xxxxxxx")
         {
             Module1.wxStrcpy(buffer, x);
@@ -84,7 +84,7 @@ public unsafe class StringTests
     public void GivesTheStringBackWhileNoTranslationsAreSet()
     {
         wxString text = Wx.Of("Open"), domain = default(wxString);
-        Assert.Equal("Open", new string(Module1.dnp(Module1.wxGetTranslation(&text, &domain))));
+        Assert.Equal("Open", new string(Module1.StringChars(Module1.wxGetTranslation(&text, &domain))));
     }
 
     [Fact]
@@ -92,9 +92,9 @@ public unsafe class StringTests
     {
         fixed (char* three = "\u65e5\u672c\u8a9e", two = "\u65e5\u672c", empty = "")
         {
-            Assert.Equal(0xb09a2deU, Module1.dwz(three));
-            Assert.NotEqual(Module1.dwz(two), Module1.dwz(three));
-            Assert.Equal(0U, Module1.dwz(empty));
+            Assert.Equal(0xb09a2deU, Module1.HashKey(three));
+            Assert.NotEqual(Module1.HashKey(two), Module1.HashKey(three));
+            Assert.Equal(0U, Module1.HashKey(empty));
         }
     }
 
