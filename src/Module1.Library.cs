@@ -34,7 +34,7 @@ namespace iCopyBot
 
         internal static unsafe void eaa(CiTunesXml* c)
         {
-            fim((wxBaseArrayPtrVoid*)c);
+            FreePointerArray((wxBaseArrayPtrVoid*)c);
         }
 
         internal static unsafe int duo(CAmdConnection* c, wxString* filename)

@@ -452,9 +452,9 @@ namespace iCopyBot
             return c;
         }
         
-        internal static unsafe void dnv(wxString.__non_rtti_object* c)
+        internal static unsafe void DestroyNonRttiObject(wxString.__non_rtti_object* c)
         {
-            dvw((wxScopedWCharBuffer*)c);
+            ReleaseWCharBuffer((wxScopedWCharBuffer*)c);
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
@@ -495,40 +495,40 @@ namespace iCopyBot
             return wcsncpy(dest, pszCopy, n);
         }
         
-        internal static unsafe wxArrayString* doa(wxArrayString* c)
+        internal static unsafe wxArrayString* ConstructArrayString(wxArrayString* c)
         {
-            fbn(c, false);
+            InitArrayString(c, false);
             return c;
         }
         
-        internal static unsafe void doi(wxObjectListNode* c)
+        internal static unsafe void DestroyObjectListNode(wxObjectListNode* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void dok(wxObjectList* c)
+        internal static unsafe void DestroyObjectList(wxObjectList* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void dom(wxStringListNode* c)
+        internal static unsafe void DestroyStringListNode(wxStringListNode* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void doo(wxStringListBase* c)
+        internal static unsafe void DestroyStringListBase(wxStringListBase* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void doq(wxStringList* c)
+        internal static unsafe void DestroyStringList(wxStringList* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void dor(wxArrayInt* c)
+        internal static unsafe void DestroyArrayInt(wxArrayInt* c)
         {
-            fgi((wxBaseArrayInt*)c);
+            DestroyBaseArrayInt((wxBaseArrayInt*)c);
         }
         
         internal static unsafe wxString* wxGetTranslation(wxString* str, wxString* domain)
@@ -541,122 +541,122 @@ namespace iCopyBot
             return UntranslatedString(str);
         }
         
-        internal static unsafe void dos(wxFile* c)
+        internal static unsafe void DestroyFile(wxFile* c)
         {
-            fif(c);
+            CloseFile(c);
         }
         
-        internal static unsafe void dox(wxwxPointListNode* c)
+        internal static unsafe void DestroyPointListNode(wxwxPointListNode* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void doz(wxPointList* c)
+        internal static unsafe void DestroyPointList(wxPointList* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void dpd(wxwxGDIImageHandlerListNode* c)
+        internal static unsafe void DestroyGDIImageHandlerListNode(wxwxGDIImageHandlerListNode* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void dpf(wxGDIImageHandlerList* c)
+        internal static unsafe void DestroyGDIImageHandlerList(wxGDIImageHandlerList* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void dpo(wxwxVariantListNode* c)
+        internal static unsafe void DestroyVariantListNode(wxwxVariantListNode* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void dpq(wxVariantList* c)
+        internal static unsafe void DestroyVariantList(wxVariantList* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void dpt(wxwxAnyListNode* c)
+        internal static unsafe void DestroyAnyListNode(wxwxAnyListNode* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void dpv(wxAnyList* c)
+        internal static unsafe void DestroyAnyList(wxAnyList* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void dqi(wxNotifyEvent* c)
+        internal static unsafe void DestroyNotifyEvent(wxNotifyEvent* c)
         {
-            dqg((wxCommandEvent*)c);
+            DestroyCommandEvent((wxCommandEvent*)c);
         }
         
-        internal static unsafe void dqk(wxScrollEvent* c)
+        internal static unsafe void DestroyScrollEvent(wxScrollEvent* c)
         {
-            dqg((wxCommandEvent*)c);
+            DestroyCommandEvent((wxCommandEvent*)c);
         }
         
-        internal static unsafe void dre(wxChildFocusEvent* c)
+        internal static unsafe void DestroyChildFocusEvent(wxChildFocusEvent* c)
         {
-            dqg((wxCommandEvent*)c);
+            DestroyCommandEvent((wxCommandEvent*)c);
         }
         
-        internal static unsafe void dso(wxWindowCreateEvent* c)
+        internal static unsafe void DestroyWindowCreateEvent(wxWindowCreateEvent* c)
         {
-            dqg((wxCommandEvent*)c);
+            DestroyCommandEvent((wxCommandEvent*)c);
         }
         
-        internal static unsafe void dsq(wxWindowDestroyEvent* c)
+        internal static unsafe void DestroyWindowDestroyEvent(wxWindowDestroyEvent* c)
         {
-            dqg((wxCommandEvent*)c);
+            DestroyCommandEvent((wxCommandEvent*)c);
         }
         
-        internal static unsafe void dsu(wxClipboardTextEvent* c)
+        internal static unsafe void DestroyClipboardTextEvent(wxClipboardTextEvent* c)
         {
-            dqg((wxCommandEvent*)c);
+            DestroyCommandEvent((wxCommandEvent*)c);
         }
         
-        internal static unsafe void dsw(wxContextMenuEvent* c)
+        internal static unsafe void DestroyContextMenuEvent(wxContextMenuEvent* c)
         {
-            dqg((wxCommandEvent*)c);
+            DestroyCommandEvent((wxCommandEvent*)c);
         }
         
-        internal static unsafe void dtj(wxWindowListNode* c)
+        internal static unsafe void DestroyWindowListNode(wxWindowListNode* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void dtl(wxWindowList* c)
+        internal static unsafe void DestroyWindowList(wxWindowList* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void dtn(wxWindowModalDialogEvent* c)
+        internal static unsafe void DestroyWindowModalDialogEvent(wxWindowModalDialogEvent* c)
         {
-            dqg((wxCommandEvent*)c);
+            DestroyCommandEvent((wxCommandEvent*)c);
         }
         
-        internal static unsafe void dto(wxLogNull* c)
+        internal static unsafe void DestroyLogNull(wxLogNull* c)
         {
             bool bState = *(byte*)c != 0;
             // When no owning thread is recorded, or the caller is that thread, the flag is stored
-            // locally; otherwise fca applies it.
-            if (dkq == 0U || fem() == dkq)
+            // locally; otherwise EnableThreadLogging applies it.
+            if (mainThreadId == 0U || CurrentThreadId() == mainThreadId)
             {
-                dkr = bState;
+                loggingEnabled = bState;
                 return;
             }
-            fca(bState);
+            EnableThreadLogging(bState);
         }
         
-        internal static unsafe void dty(wxwxZipEntryList_Node* c)
+        internal static unsafe void DestroyZipEntryListNode(wxwxZipEntryList_Node* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void dua(wxZipEntryList_* c)
+        internal static unsafe void DestroyZipEntryList(wxZipEntryList_* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
         internal static unsafe int dub(C_ItemList* c)
@@ -680,45 +680,45 @@ namespace iCopyBot
             return duo(c, filename);
         }
         
-        internal static unsafe void dvp(wxScopedCharBuffer* c)
+        internal static unsafe void DestroyScopedCharBuffer(wxScopedCharBuffer* c)
         {
-            dvv(c);
+            ReleaseCharBuffer(c);
         }
         
-        internal static unsafe void dvs(wxScopedWCharBuffer* c)
+        internal static unsafe void DestroyScopedWCharBuffer(wxScopedWCharBuffer* c)
         {
-            dvw(c);
+            ReleaseWCharBuffer(c);
         }
         
-        internal static unsafe void dvt(wxString.ConvertedBuffer* c)
+        internal static unsafe void FreeConvertedBuffer(wxString.ConvertedBuffer* c)
         {
             free((void*)*(int*)c);
         }
         
-        internal static unsafe void dwc(wxMBConvStrictUTF8* c)
+        internal static unsafe void DestroyMBConvStrictUTF8(wxMBConvStrictUTF8* c)
         {
-            fhg((wxMBConv*)c);
+            DestroyMBConv((wxMBConv*)c);
         }
         
-        internal static unsafe void dwe(wxMBConvUTF8* c)
+        internal static unsafe void DestroyMBConvUTF8(wxMBConvUTF8* c)
         {
-            fhg((wxMBConv*)c);
+            DestroyMBConv((wxMBConv*)c);
         }
         
-        internal static unsafe wxArrayPtrVoid* dwj(wxArrayPtrVoid* c)
+        internal static unsafe wxArrayPtrVoid* ConstructArrayPtrVoid(wxArrayPtrVoid* c)
         {
-            fil((wxBaseArrayPtrVoid*)c);
+            InitPointerArray((wxBaseArrayPtrVoid*)c);
             return c;
         }
         
-        internal static unsafe void dwk(wxArrayPtrVoid* c)
+        internal static unsafe void DestroyArrayPtrVoid(wxArrayPtrVoid* c)
         {
-            fim((wxBaseArrayPtrVoid*)c);
+            FreePointerArray((wxBaseArrayPtrVoid*)c);
         }
         
-        internal static unsafe void dwl(wxArrayPtrVoid* c, void* lItem, uint nInsert)
+        internal static unsafe void AddToArrayPtrVoid(wxArrayPtrVoid* c, void* lItem, uint nInsert)
         {
-            fio((wxBaseArrayPtrVoid*)c, lItem, nInsert);
+            AddToPointerArray((wxBaseArrayPtrVoid*)c, lItem, nInsert);
         }
         
         internal static unsafe int SendMessage(HWND__* hWnd, uint Msg, uint wParam, int lParam)
@@ -968,60 +968,60 @@ namespace iCopyBot
             return dest;
         }
         
-        internal static unsafe void dyj(wxwxModuleListNode* c)
+        internal static unsafe void DestroyModuleListNode(wxwxModuleListNode* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void dyl(wxModuleList* c)
+        internal static unsafe void DestroyModuleList(wxModuleList* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void dyz(wxwxMenuListNode* c)
+        internal static unsafe void DestroyMenuListNode(wxwxMenuListNode* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void dzb(wxMenuList* c)
+        internal static unsafe void DestroyMenuList(wxMenuList* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void dzd(wxwxMenuItemListNode* c)
+        internal static unsafe void DestroyMenuItemListNode(wxwxMenuItemListNode* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void dzf(wxMenuItemList* c)
+        internal static unsafe void DestroyMenuItemList(wxMenuItemList* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void dzh(wxwxToolBarToolsListNode* c)
+        internal static unsafe void DestroyToolBarToolsListNode(wxwxToolBarToolsListNode* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void dzj(wxToolBarToolsList* c)
+        internal static unsafe void DestroyToolBarToolsList(wxToolBarToolsList* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void dzl(wxwxSizerItemListNode* c)
+        internal static unsafe void DestroySizerItemListNode(wxwxSizerItemListNode* c)
         {
-            fge((wxNodeBase*)c);
+            DestroyNodeBase((wxNodeBase*)c);
         }
         
-        internal static unsafe void dzn(wxSizerItemList* c)
+        internal static unsafe void DestroySizerItemList(wxSizerItemList* c)
         {
-            fgj((wxListBase*)c);
+            DestroyListBase((wxListBase*)c);
         }
         
         internal static unsafe void dzq(CiTunesLib* c, CLibSongInfo* pItem)
         {
             // Inserts pItem once at the end of the pointer array.
-            fio((wxBaseArrayPtrVoid*)c, pItem, 1U);
+            AddToPointerArray((wxBaseArrayPtrVoid*)c, pItem, 1U);
         }
         
         [return: MarshalAs(UnmanagedType.U2)]
@@ -1118,23 +1118,23 @@ namespace iCopyBot
             eaa(c);
         }
         
-        internal static unsafe void eae(wxCriticalSectionLocker* c)
+        internal static unsafe void DestroyCriticalSectionLocker(wxCriticalSectionLocker* c)
         {
-            flm(*(int*)c);
+            LeaveCriticalSection(*(int*)c);
         }
         
-        internal static unsafe void eak(CiPodDetectThread* c)
+        internal static unsafe void DestroyPodDetectThread(CiPodDetectThread* c)
         {
-            fli((wxThread*)c);
+            DestroyThread((wxThread*)c);
         }
         
         internal static unsafe void eal(CiPodDetectThread* c)
         {
         }
         
-        internal static unsafe void eao(CiPhoneDetectThread* c)
+        internal static unsafe void DestroyPhoneDetectThread(CiPhoneDetectThread* c)
         {
-            fli((wxThread*)c);
+            DestroyThread((wxThread*)c);
         }
         
         internal static unsafe void eap(CiPhoneDetectThread* c)
@@ -1147,28 +1147,28 @@ namespace iCopyBot
             return null;
         }
         
-        internal static unsafe wxSize* ear(wxSize* c, int xx, int yy)
+        internal static unsafe wxSize* ConstructSize(wxSize* c, int xx, int yy)
         {
             *(int*)c = xx;
             *(int*)((byte*)c + 4) = yy;
             return c;
         }
         
-        internal static unsafe void ebd(wxSplitterEvent* c)
+        internal static unsafe void DestroySplitterEvent(wxSplitterEvent* c)
         {
-            dqg((wxCommandEvent*)c);
+            DestroyCommandEvent((wxCommandEvent*)c);
         }
         
-        internal static unsafe void ebs(wxObjectEventFunctor* c)
+        internal static unsafe void DestroyObjectEventFunctor(wxObjectEventFunctor* c)
         {
-            fth((wxEventFunctor*)c);
+            DestroyEventFunctor((wxEventFunctor*)c);
         }
         
-        internal static unsafe void ebu(wxEvtHandler* c, int winid, int eventType, EvtHandlerFunc func, wxObject* userData, wxEvtHandler* eventSink)
+        internal static unsafe void Connect(wxEvtHandler* c, int winid, int eventType, EvtHandlerFunc func, wxObject* userData, wxEvtHandler* eventSink)
         {
             // Forwards with -1 as the last id, so the handler is bound to the single id winid
             // rather than to a range.
-            ebu(c, winid, -1, eventType, func, userData, eventSink);
+            Connect(c, winid, -1, eventType, func, userData, eventSink);
         }
         
         [return: MarshalAs(UnmanagedType.U1)]

@@ -78,34 +78,34 @@ namespace iCopyBot
     internal partial class Module1
     {
         // The main thread's id (0: none recorded) and whether logging is on.
-        internal static uint dkq;
-        internal static bool dkr = true;
+        internal static uint mainThreadId;
+        internal static bool loggingEnabled = true;
 
         // Logging turned off for this thread alone.
         [ThreadStatic] internal static bool threadLoggingOff;
 
-        internal static uint fem()
+        internal static uint CurrentThreadId()
         {
             return (uint)Thread.CurrentThread.ManagedThreadId;
         }
 
-        internal static void fca(bool enable)
+        internal static void EnableThreadLogging(bool enable)
         {
             threadLoggingOff = !enable;
         }
 
-        internal static unsafe void fil(wxBaseArrayPtrVoid* c)
+        internal static unsafe void InitPointerArray(wxBaseArrayPtrVoid* c)
         {
             *c = default(wxBaseArrayPtrVoid);
         }
 
-        internal static unsafe void fim(wxBaseArrayPtrVoid* c)
+        internal static unsafe void FreePointerArray(wxBaseArrayPtrVoid* c)
         {
             Marshal.FreeHGlobal((IntPtr)c->items);
             *c = default(wxBaseArrayPtrVoid);
         }
 
-        internal static unsafe void fio(wxBaseArrayPtrVoid* c, void* lItem, uint nInsert)
+        internal static unsafe void AddToPointerArray(wxBaseArrayPtrVoid* c, void* lItem, uint nInsert)
         {
             if (c->count + nInsert > c->capacity)
             {
@@ -119,18 +119,18 @@ namespace iCopyBot
             }
         }
 
-        internal static unsafe void fge(wxNodeBase* c) { }
-        internal static unsafe void fgj(wxListBase* c) { }
-        internal static unsafe void dqg(wxCommandEvent* c) { }
-        internal static unsafe void fth(wxEventFunctor* c) { }
-        internal static unsafe void fgi(wxBaseArrayInt* c) { }
-        internal static unsafe void fbn(wxArrayString* c, bool autoSort) { }
-        internal static unsafe void fif(wxFile* c) { }
-        internal static unsafe void fhg(wxMBConv* c) { }
-        internal static unsafe void dvv(wxScopedCharBuffer* c) { }
-        internal static unsafe void dvw(wxScopedWCharBuffer* c) { }
-        internal static unsafe void fli(wxThread* c) { }
-        internal static void flm(int critsect) { }
-        internal static unsafe void ebu(wxEvtHandler* c, int winid, int lastId, int eventType, EvtHandlerFunc func, wxObject* userData, wxEvtHandler* eventSink) { }
+        internal static unsafe void DestroyNodeBase(wxNodeBase* c) { }
+        internal static unsafe void DestroyListBase(wxListBase* c) { }
+        internal static unsafe void DestroyCommandEvent(wxCommandEvent* c) { }
+        internal static unsafe void DestroyEventFunctor(wxEventFunctor* c) { }
+        internal static unsafe void DestroyBaseArrayInt(wxBaseArrayInt* c) { }
+        internal static unsafe void InitArrayString(wxArrayString* c, bool autoSort) { }
+        internal static unsafe void CloseFile(wxFile* c) { }
+        internal static unsafe void DestroyMBConv(wxMBConv* c) { }
+        internal static unsafe void ReleaseCharBuffer(wxScopedCharBuffer* c) { }
+        internal static unsafe void ReleaseWCharBuffer(wxScopedWCharBuffer* c) { }
+        internal static unsafe void DestroyThread(wxThread* c) { }
+        internal static void LeaveCriticalSection(int critsect) { }
+        internal static unsafe void Connect(wxEvtHandler* c, int winid, int lastId, int eventType, EvtHandlerFunc func, wxObject* userData, wxEvtHandler* eventSink) { }
     }
 }

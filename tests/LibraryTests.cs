@@ -63,7 +63,7 @@ public unsafe class LibraryTests
     public void TheReaderFreesItsSongsAndTheirList()
     {
         CiTunesXml reader;
-        Module1.dwj((wxArrayPtrVoid*)&reader);
+        Module1.ConstructArrayPtrVoid((wxArrayPtrVoid*)&reader);
         CLibSongInfo* first = (CLibSongInfo*)Module1.calloc(1U, 48U), second = (CLibSongInfo*)Module1.calloc(1U, 48U);
         Module1.dzq((CiTunesLib*)&reader, first);
         Module1.dzq((CiTunesLib*)&reader, second);
