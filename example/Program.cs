@@ -38,8 +38,8 @@ internal static unsafe class Program
         Song song = default(Song);
         fixed (char* name = "/Music/" + args[0] + " - " + args[1] + ".mp3")
         {
-            Module1.dwn(&song, name);
+            Module1.SetSongFileName(&song, name);
         }
-        Console.WriteLine("song file name: " + new string(Module1.dwo(&song)));
+        Console.WriteLine("song file name: " + new string(Module1.GetSongFileName(&song)));
     }
 }

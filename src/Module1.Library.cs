@@ -21,9 +21,9 @@ namespace iCopyBot
     internal partial class Module1
     {
         // The module's connection to an attached phone.
-        internal static CAmdConnection pu;
+        internal static CAmdConnection phoneConnection;
 
-        internal static unsafe void dzz(CiTunesXml* c)
+        internal static unsafe void FreeLibrarySongs(CiTunesXml* c)
         {
             wxBaseArrayPtrVoid* songs = (wxBaseArrayPtrVoid*)c;
             for (uint i = 0U; i < songs->count; i++)
@@ -32,12 +32,12 @@ namespace iCopyBot
             }
         }
 
-        internal static unsafe void eaa(CiTunesXml* c)
+        internal static unsafe void DestroyLibrarySongList(CiTunesXml* c)
         {
             FreePointerArray((wxBaseArrayPtrVoid*)c);
         }
 
-        internal static unsafe int duo(CAmdConnection* c, wxString* filename)
+        internal static unsafe int QueryFileSize(CAmdConnection* c, wxString* filename)
         {
             if (*(int*)c == 0)
             {
@@ -46,15 +46,15 @@ namespace iCopyBot
             return (int)PhoneDevice.FileSize(GetHandleTarget((_GCHandle_*)c), new string(StringBuffer(filename)));
         }
 
-        internal static unsafe void dvb()
+        internal static unsafe void DetectPhone()
         {
             string phone = PhoneDevice.Attached();
             if (phone == null)
             {
-                dud();
+                DestroyPhoneConnection();
                 return;
             }
-            fixed (CAmdConnection* c = &pu)
+            fixed (CAmdConnection* c = &phoneConnection)
             {
                 if (*(int*)c == 0)
                 {
@@ -63,9 +63,9 @@ namespace iCopyBot
             }
         }
 
-        internal static unsafe void dud()
+        internal static unsafe void DestroyPhoneConnection()
         {
-            fixed (CAmdConnection* c = &pu)
+            fixed (CAmdConnection* c = &phoneConnection)
             {
                 if (*(int*)c != 0)
                 {

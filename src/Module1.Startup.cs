@@ -6,8 +6,8 @@ namespace iCopyBot
 {
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct LanguageSupport { }
     [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct _GCHandle_ { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ip { }
-    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct iq { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct LibraryRoot { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct PlaylistRoot { }
 
     internal enum __enative_startup_state
     {
@@ -95,7 +95,7 @@ namespace iCopyBot
                 __native_startup_state = __enative_startup_state.__initialized;
             }
             _initatexit_m();
-            duc();
+            InitializePhoneConnection();
             processPartStarted = true;
         }
 

@@ -664,20 +664,20 @@ namespace iCopyBot
             return *(int*)((byte*)c + 4);
         }
         
-        internal static unsafe void duc()
+        internal static unsafe void InitializePhoneConnection()
         {
-            _atexit_m(&dud);
+            _atexit_m(&DestroyPhoneConnection);
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool duy(CAmdConnection* c, wxString* filename)
+        internal static unsafe bool FileExists(CAmdConnection* c, wxString* filename)
         {
-            return duo(c, filename) >= 0;
+            return QueryFileSize(c, filename) >= 0;
         }
         
-        internal static unsafe int duz(CAmdConnection* c, wxString* filename)
+        internal static unsafe int GetFileSize(CAmdConnection* c, wxString* filename)
         {
-            return duo(c, filename);
+            return QueryFileSize(c, filename);
         }
         
         internal static unsafe void DestroyScopedCharBuffer(wxScopedCharBuffer* c)
@@ -726,14 +726,14 @@ namespace iCopyBot
             return SendMessageW(hWnd, Msg, wParam, lParam);
         }
         
-        internal static unsafe _Itdb_Track* dwm(Song* c)
+        internal static unsafe _Itdb_Track* GetSongTrack(Song* c)
         {
             // Reads a pointer-sized field at byte offset 304 as a 32-bit value; it depends on the
             // exact native layout of Song.
             return (_Itdb_Track*)*(int*)((byte*)c + 304);
         }
         
-        internal static unsafe void dwn(Song* c, char* filename)
+        internal static unsafe void SetSongFileName(Song* c, char* filename)
         {
             // The file name string lives at offset 268 in Song; a null name clears it instead of
             // assigning.
@@ -746,12 +746,12 @@ namespace iCopyBot
             WideClear((std.wstring*)ptr);
         }
         
-        internal static unsafe char* dwo(Song* c)
+        internal static unsafe char* GetSongFileName(Song* c)
         {
             return StringBuffer((wxString*)((byte*)c + 268));
         }
         
-        internal static unsafe void dws(im* c)
+        internal static unsafe void FreeHeapBlock(im* c)
         {
             int num = *(int*)c;
             if (num != 0)
@@ -760,7 +760,7 @@ namespace iCopyBot
             }
         }
         
-        internal static unsafe void dwx(io* c)
+        internal static unsafe void FreeHeapBlock(io* c)
         {
             int num = *(int*)c;
             if (num != 0)
@@ -836,17 +836,17 @@ namespace iCopyBot
             return result;
         }
         
-        internal static unsafe ip* dxq(ip* c, iTlibX.iTunesLibrary t)
+        internal static unsafe LibraryRoot* ConstructLibraryRoot(LibraryRoot* c, iTlibX.iTunesLibrary t)
         {
             // Allocates a new handle for the library object. Each such handle must later be
-            // released once through dxr, or the object stays reachable.
+            // released once through DestroyLibraryRoot, or the object stays reachable.
             IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
             *(int*)c = (int)intPtr.ToPointer();
             return c;
         }
         
         [DebuggerStepThrough]
-        internal static unsafe void dxr(ip* c)
+        internal static unsafe void DestroyLibraryRoot(LibraryRoot* c)
         {
             IntPtr intPtr = new IntPtr(*(int*)c);
             GCHandle gchandle = (GCHandle)intPtr;
@@ -855,7 +855,7 @@ namespace iCopyBot
         }
         
         [DebuggerStepThrough]
-        internal static unsafe ip* dxs(ip* c, iTlibX.iTunesLibrary t)
+        internal static unsafe LibraryRoot* AssignLibraryRoot(LibraryRoot* c, iTlibX.iTunesLibrary t)
         {
             IntPtr intPtr = new IntPtr(*(int*)c);
             GCHandle gchandle = (GCHandle)intPtr;
@@ -863,7 +863,7 @@ namespace iCopyBot
             return c;
         }
         
-        internal static unsafe ip* dxs(ip* c, ip* r)
+        internal static unsafe LibraryRoot* AssignLibraryRoot(LibraryRoot* c, LibraryRoot* r)
         {
             // Copies the target object into c's existing handle, so both slots refer to the same
             // object; no new handle is allocated.
@@ -876,14 +876,14 @@ namespace iCopyBot
             return c;
         }
         
-        internal static unsafe iTlibX.iTunesLibrary dxt(ip* c)
+        internal static unsafe iTlibX.iTunesLibrary GetLibrary(LibraryRoot* c)
         {
             IntPtr intPtr = new IntPtr(*(int*)c);
             GCHandle gchandle = (GCHandle)intPtr;
             return (iTlibX.iTunesLibrary)gchandle.Target;
         }
         
-        internal static unsafe iTlibX.iTunesLibrary dxu(ip* c)
+        internal static unsafe iTlibX.iTunesLibrary ToLibrary(LibraryRoot* c)
         {
             IntPtr intPtr = new IntPtr(*(int*)c);
             GCHandle gchandle = (GCHandle)intPtr;
@@ -891,7 +891,7 @@ namespace iCopyBot
         }
         
         [DebuggerStepThrough]
-        internal static unsafe void dxv(iq* c)
+        internal static unsafe void DestroyPlaylistRoot(PlaylistRoot* c)
         {
             IntPtr intPtr = new IntPtr(*(int*)c);
             GCHandle gchandle = (GCHandle)intPtr;
@@ -900,7 +900,7 @@ namespace iCopyBot
         }
         
         [DebuggerStepThrough]
-        internal static unsafe iq* dxw(iq* c, iTlibX.Playlist t)
+        internal static unsafe PlaylistRoot* AssignPlaylistRoot(PlaylistRoot* c, iTlibX.Playlist t)
         {
             IntPtr intPtr = new IntPtr(*(int*)c);
             GCHandle gchandle = (GCHandle)intPtr;
@@ -908,14 +908,14 @@ namespace iCopyBot
             return c;
         }
         
-        internal static unsafe iTlibX.Playlist dxx(iq* c)
+        internal static unsafe iTlibX.Playlist GetPlaylist(PlaylistRoot* c)
         {
             IntPtr intPtr = new IntPtr(*(int*)c);
             GCHandle gchandle = (GCHandle)intPtr;
             return (iTlibX.Playlist)gchandle.Target;
         }
         
-        internal static unsafe iTlibX.Playlist dxy(iq* c)
+        internal static unsafe iTlibX.Playlist ToPlaylist(PlaylistRoot* c)
         {
             IntPtr intPtr = new IntPtr(*(int*)c);
             GCHandle gchandle = (GCHandle)intPtr;
@@ -1018,7 +1018,7 @@ namespace iCopyBot
             DestroyListBase((wxListBase*)c);
         }
         
-        internal static unsafe void dzq(CiTunesLib* c, CLibSongInfo* pItem)
+        internal static unsafe void AddLibrarySong(CiTunesLib* c, CLibSongInfo* pItem)
         {
             // Inserts pItem once at the end of the pointer array.
             AddToPointerArray((wxBaseArrayPtrVoid*)c, pItem, 1U);
@@ -1112,10 +1112,10 @@ namespace iCopyBot
             }
         }
         
-        internal static unsafe void dzy(CiTunesXml* c)
+        internal static unsafe void DestroyLibraryReader(CiTunesXml* c)
         {
-            dzz(c);
-            eaa(c);
+            FreeLibrarySongs(c);
+            DestroyLibrarySongList(c);
         }
         
         internal static unsafe void DestroyCriticalSectionLocker(wxCriticalSectionLocker* c)
@@ -1141,9 +1141,9 @@ namespace iCopyBot
         {
         }
         
-        internal static unsafe void* eaq(CiPhoneDetectThread* c)
+        internal static unsafe void* PhoneDetectThreadEntry(CiPhoneDetectThread* c)
         {
-            dvb();
+            DetectPhone();
             return null;
         }
         
@@ -1243,7 +1243,7 @@ namespace iCopyBot
             return *((byte*)c + 5) != 0;
         }
         
-        internal static unsafe void eci(Song* c, int trackId)
+        internal static unsafe void SetSongTrackId(Song* c, int trackId)
         {
             *(int*)((byte*)c + 312) = trackId;
         }

@@ -9,25 +9,25 @@ public unsafe class LibraryTests
     public void KeepsLibraryAndPlaylistReferences()
     {
         iTlibX.iTunesLibrary library = new iTlibX.iTunesLibrary(), other = new iTlibX.iTunesLibrary();
-        ip slot, copy;
-        Module1.dxq(&slot, library);
-        Assert.Same(library, Module1.dxt(&slot));
-        Assert.Same(library, Module1.dxu(&slot));
-        Module1.dxs(&slot, other);
-        Module1.dxq(&copy, null);
-        Module1.dxs(&copy, &slot);
-        Assert.Same(other, Module1.dxu(&copy));
-        Module1.dxr(&slot);
-        Module1.dxr(&copy);
+        LibraryRoot slot, copy;
+        Module1.ConstructLibraryRoot(&slot, library);
+        Assert.Same(library, Module1.GetLibrary(&slot));
+        Assert.Same(library, Module1.ToLibrary(&slot));
+        Module1.AssignLibraryRoot(&slot, other);
+        Module1.ConstructLibraryRoot(&copy, null);
+        Module1.AssignLibraryRoot(&copy, &slot);
+        Assert.Same(other, Module1.ToLibrary(&copy));
+        Module1.DestroyLibraryRoot(&slot);
+        Module1.DestroyLibraryRoot(&copy);
         Assert.Equal(0, *(int*)&slot);
 
         iTlibX.Playlist playlist = new iTlibX.Playlist();
-        iq list;
+        PlaylistRoot list;
         Module1.AllocHandle((_GCHandle_*)&list);
-        Module1.dxw(&list, playlist);
-        Assert.Same(playlist, Module1.dxx(&list));
-        Assert.Same(playlist, Module1.dxy(&list));
-        Module1.dxv(&list);
+        Module1.AssignPlaylistRoot(&list, playlist);
+        Assert.Same(playlist, Module1.GetPlaylist(&list));
+        Assert.Same(playlist, Module1.ToPlaylist(&list));
+        Module1.DestroyPlaylistRoot(&list);
         Assert.Equal(0, *(int*)&list);
     }
 
@@ -37,15 +37,15 @@ public unsafe class LibraryTests
         Song song = default(Song);
         fixed (char* name = "/Music/a.mp3")
         {
-            Module1.dwn(&song, name);
+            Module1.SetSongFileName(&song, name);
         }
-        Assert.Equal("/Music/a.mp3", new string(Module1.dwo(&song)));
-        Module1.dwn(&song, null);
-        Assert.Equal("", new string(Module1.dwo(&song)));
-        Module1.eci(&song, 42);
+        Assert.Equal("/Music/a.mp3", new string(Module1.GetSongFileName(&song)));
+        Module1.SetSongFileName(&song, null);
+        Assert.Equal("", new string(Module1.GetSongFileName(&song)));
+        Module1.SetSongTrackId(&song, 42);
         Assert.Equal(42, *(int*)((byte*)&song + 312));
         *(int*)((byte*)&song + 304) = 0x1000;
-        Assert.True(Module1.dwm(&song) == (_Itdb_Track*)0x1000);
+        Assert.True(Module1.GetSongTrack(&song) == (_Itdb_Track*)0x1000);
 
         ItemBase item = default(ItemBase);
         ListBase list = default(ListBase);
@@ -65,12 +65,12 @@ public unsafe class LibraryTests
         CiTunesXml reader;
         Module1.ConstructArrayPtrVoid((wxArrayPtrVoid*)&reader);
         CLibSongInfo* first = (CLibSongInfo*)Module1.calloc(1U, 48U), second = (CLibSongInfo*)Module1.calloc(1U, 48U);
-        Module1.dzq((CiTunesLib*)&reader, first);
-        Module1.dzq((CiTunesLib*)&reader, second);
+        Module1.AddLibrarySong((CiTunesLib*)&reader, first);
+        Module1.AddLibrarySong((CiTunesLib*)&reader, second);
         wxBaseArrayPtrVoid* songs = (wxBaseArrayPtrVoid*)&reader;
         Assert.True(songs->count == 2U && songs->items[0] == first && songs->items[1] == second);
 
-        Module1.dzy(&reader);
+        Module1.DestroyLibraryReader(&reader);
         Assert.True(songs->count == 0U && songs->items == null);
         void* again = Module1.calloc(1U, 48U), again2 = Module1.calloc(1U, 48U);
         Assert.True(again == second && again2 == first);
@@ -86,20 +86,20 @@ public unsafe class LibraryTests
         CiPhoneDetectThread thread = default(CiPhoneDetectThread);
         try
         {
-            fixed (CAmdConnection* connection = &Module1.pu)
+            fixed (CAmdConnection* connection = &Module1.phoneConnection)
             {
                 Environment.SetEnvironmentVariable("PHONE_FOLDER", phone);
-                Module1.eaq(&thread);
-                Assert.True(Module1.duy(connection, &present));
-                Assert.False(Module1.duy(connection, &absent));
-                Assert.Equal(5, Module1.duz(connection, &present));
-                Module1.dud();
-                Assert.Equal(-1, Module1.duz(connection, &present));
+                Module1.PhoneDetectThreadEntry(&thread);
+                Assert.True(Module1.FileExists(connection, &present));
+                Assert.False(Module1.FileExists(connection, &absent));
+                Assert.Equal(5, Module1.GetFileSize(connection, &present));
+                Module1.DestroyPhoneConnection();
+                Assert.Equal(-1, Module1.GetFileSize(connection, &present));
 
-                Module1.eaq(&thread);
+                Module1.PhoneDetectThreadEntry(&thread);
                 Environment.SetEnvironmentVariable("PHONE_FOLDER", null);
-                Module1.eaq(&thread);
-                Assert.False(Module1.duy(connection, &present));
+                Module1.PhoneDetectThreadEntry(&thread);
+                Assert.False(Module1.FileExists(connection, &present));
             }
         }
         finally

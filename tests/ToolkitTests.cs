@@ -53,13 +53,13 @@ public unsafe class ToolkitTests
         *(int*)&converted = *(int*)&first = *(int*)&second = (int)block;
         Module1.FreeConvertedBuffer(&converted);
         Assert.True(Module1.calloc(1U, 200U) == block);
-        Module1.dws(&first);
+        Module1.FreeHeapBlock(&first);
         Assert.True(Module1.calloc(1U, 200U) == block);
-        Module1.dwx(&second);
+        Module1.FreeHeapBlock(&second);
         Assert.True(Module1.calloc(1U, 200U) == block);
         *(int*)&first = *(int*)&second = 0;
-        Module1.dws(&first);
-        Module1.dwx(&second);
+        Module1.FreeHeapBlock(&first);
+        Module1.FreeHeapBlock(&second);
     }
 
     [Fact]
