@@ -39,7 +39,7 @@ namespace iCopyBot
         internal static bool processPartStarted, nativePartStarted, nativeStartedHere;
         internal static int loadedDomains;
         // Never set: no DllMain runs here.
-        internal static uint __native_dllmain_reason = 4294967295U, __native_vcclrit_reason = 4294967295U;
+        internal static uint __native_dllmain_reason = uint.MaxValue, __native_vcclrit_reason = uint.MaxValue;
         internal static __enative_startup_state __native_startup_state;
         // The module lock's handle and its reference count.
         internal static unsafe void* lockHandle;

@@ -12,13 +12,13 @@ namespace iCopyBot
         [return: MarshalAs(UnmanagedType.U1)]
         internal static bool IsSafeForManagedCode()
         {
-            // 4294967295 (uint.MaxValue) marks a reason that was never set; in that state, and
-            // whenever the vcclrit reason is set, this reports true.
-            if (__native_dllmain_reason == 4294967295U)
+            // uint.MaxValue marks a reason that was never set; in that state, and whenever the
+            // vcclrit reason is set, this reports true.
+            if (__native_dllmain_reason == uint.MaxValue)
             {
                 return true;
             }
-            if (__native_vcclrit_reason != 4294967295U)
+            if (__native_vcclrit_reason != uint.MaxValue)
             {
                 return true;
             }
@@ -221,8 +221,7 @@ namespace iCopyBot
         [DebuggerStepThrough]
         internal static unsafe void FreeHandle(_GCHandle_* c)
         {
-            IntPtr intPtr = new IntPtr(*(int*)c);
-            GCHandle gchandle = (GCHandle)intPtr;
+            GCHandle gchandle = (GCHandle)new IntPtr(*(int*)c);
             // Frees the handle and zeroes the slot so a stale value is not reused.
             gchandle.Free();
             *(int*)c = 0;
@@ -231,16 +230,14 @@ namespace iCopyBot
         [DebuggerStepThrough]
         internal static unsafe _GCHandle_* SetHandleTarget(_GCHandle_* c, string t)
         {
-            IntPtr intPtr = new IntPtr(*(int*)c);
-            GCHandle gchandle = (GCHandle)intPtr;
+            GCHandle gchandle = (GCHandle)new IntPtr(*(int*)c);
             gchandle.Target = t;
             return c;
         }
         
         internal static unsafe string GetHandleTarget(_GCHandle_* c)
         {
-            IntPtr intPtr = new IntPtr(*(int*)c);
-            GCHandle gchandle = (GCHandle)intPtr;
+            GCHandle gchandle = (GCHandle)new IntPtr(*(int*)c);
             return (string)gchandle.Target;
         }
         
@@ -249,8 +246,7 @@ namespace iCopyBot
         {
             if (lockHandle != null)
             {
-                IntPtr intPtr = new IntPtr(lockHandle);
-                return (ValueType)GCHandle.FromIntPtr(intPtr);
+                return GCHandle.FromIntPtr(new IntPtr(lockHandle));
             }
             return null;
         }
@@ -325,15 +321,13 @@ namespace iCopyBot
         [DebuggerStepThrough]
         internal static unsafe int _initatexit_m()
         {
-            bool flag = true;
             int result = 0;
-            if (InitializeLock() == flag)
+            if (InitializeLock())
             {
                 // 128 bytes holds 32 entries of 4-byte function pointers, which matches the list
                 // size of 32. The start and end are the same encoded pointer, so the list begins
                 // empty.
-                IntPtr intPtr = Marshal.AllocHGlobal(128);
-                __onexitend_m = (__onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer()));
+                __onexitend_m = __onexitbegin_m = _encode_pointer(Marshal.AllocHGlobal(128).ToPointer());
                 __exit_list_size = 32U;
                 result = 1;
             }
@@ -343,11 +337,9 @@ namespace iCopyBot
         [DebuggerStepThrough]
         internal static unsafe int _initatexit_app_domain()
         {
-            bool flag = true;
-            if (InitializeLock() == flag)
+            if (InitializeLock())
             {
-                IntPtr intPtr = Marshal.AllocHGlobal(128);
-                __onexitend_app_domain = (__onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(intPtr.ToPointer()));
+                __onexitend_app_domain = __onexitbegin_app_domain = _encode_pointer(Marshal.AllocHGlobal(128).ToPointer());
                 __exit_list_size_app_domain = 32U;
             }
             return 1;
@@ -372,17 +364,17 @@ namespace iCopyBot
             if (s != null)
             {
                 ptr = s;
-                if (*(short*)s != 0)
+                if (*s != 0)
                 {
                     do
                     {
-                        ptr = (char*)((ulong)ptr + (ulong)2L);
+                        ptr++;
                     }
-                    while (*(short*)ptr != 0);
+                    while (*ptr != 0);
                 }
-                // Byte distance halved gives the count of 2-byte units before the terminator; a
-                // null pointer counts as length 0.
-                c = (uint)(int)((long)ptr - (long)s >> 1);
+                // The distance is the count of 2-byte units before the terminator; a null pointer
+                // counts as length 0.
+                c = (uint)(ptr - s);
             }
             else
             {
@@ -394,7 +386,7 @@ namespace iCopyBot
         [return: MarshalAs(UnmanagedType.U1)]
         internal static unsafe bool UniCharEquals(wxUniChar* e, [MarshalAs(UnmanagedType.U2)] char c)
         {
-            return *(int*)((void*)e) == (int)c;
+            return *(int*)e == c;
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
@@ -475,15 +467,15 @@ namespace iCopyBot
         {
             char* ptr = WideChars((std.wstring*)src);
             char* ptr2 = dest;
-            short c;
+            char c;
             // Do-while copies the terminating zero as well; dest must have room for the source
             // length plus one.
             do
             {
-                c = *(short*)ptr;
-                *(short*)ptr2 = c;
-                ptr = (char*)((ulong)ptr + (ulong)2L);
-                ptr2 = (char*)((ulong)ptr2 + (ulong)2L);
+                c = *ptr;
+                *ptr2 = c;
+                ptr++;
+                ptr2++;
             }
             while (c != 0);
             return dest;
@@ -772,18 +764,18 @@ namespace iCopyBot
         internal static unsafe uint HashKey(char* arKey)
         {
             char* ptr = arKey;
-            if (*(short*)arKey != 0)
+            if (*arKey != 0)
             {
                 do
                 {
-                    ptr = (char*)((ulong)ptr + (ulong)2L);
+                    ptr++;
                 }
-                while (*(short*)ptr != 0);
+                while (*ptr != 0);
             }
             // Buffer size is three bytes per UTF-16 unit plus one for the terminator. This bounds
             // the UTF-8 output, because a BMP character needs at most 3 UTF-8 bytes and takes one
             // unit, while a surrogate pair takes two units and yields 4 bytes.
-            uint num = (uint)(int)(((long)ptr - (long)arKey >> 1) * 3L + 1L);
+            uint num = (uint)(ptr - arKey) * 3U + 1U;
             sbyte* ptr2 = (sbyte*)calloc(num, 1U);
             uint result;
             if (ptr2 != null)
@@ -802,9 +794,8 @@ namespace iCopyBot
                     }
                     while (*ptr4 != 0);
                 }
-                sbyte* ptr5 = ptr4;
                 uint num2 = 0U;
-                if (ptr2 < ptr5)
+                if (ptr2 < ptr4)
                 {
                     do
                     {
@@ -822,7 +813,7 @@ namespace iCopyBot
                             num2 ^= ((num3 >> 24) ^ num3);
                         }
                     }
-                    while (ptr3 < ptr5);
+                    while (ptr3 < ptr4);
                 }
                 free(ptr2);
                 result = num2;
@@ -848,8 +839,7 @@ namespace iCopyBot
         [DebuggerStepThrough]
         internal static unsafe void DestroyLibraryRoot(LibraryRoot* c)
         {
-            IntPtr intPtr = new IntPtr(*(int*)c);
-            GCHandle gchandle = (GCHandle)intPtr;
+            GCHandle gchandle = (GCHandle)new IntPtr(*(int*)c);
             gchandle.Free();
             *(int*)c = 0;
         }
@@ -857,8 +847,7 @@ namespace iCopyBot
         [DebuggerStepThrough]
         internal static unsafe LibraryRoot* AssignLibraryRoot(LibraryRoot* c, iTlibX.iTunesLibrary t)
         {
-            IntPtr intPtr = new IntPtr(*(int*)c);
-            GCHandle gchandle = (GCHandle)intPtr;
+            GCHandle gchandle = (GCHandle)new IntPtr(*(int*)c);
             gchandle.Target = t;
             return c;
         }
@@ -867,34 +856,29 @@ namespace iCopyBot
         {
             // Copies the target object into c's existing handle, so both slots refer to the same
             // object; no new handle is allocated.
-            IntPtr intPtr = new IntPtr(*(int*)r);
-            GCHandle gchandle = (GCHandle)intPtr;
+            GCHandle gchandle = (GCHandle)new IntPtr(*(int*)r);
             iTlibX.iTunesLibrary t = (iTlibX.iTunesLibrary)gchandle.Target;
-            IntPtr intPtr2 = new IntPtr(*(int*)c);
-            GCHandle gchandle2 = (GCHandle)intPtr2;
+            GCHandle gchandle2 = (GCHandle)new IntPtr(*(int*)c);
             gchandle2.Target = t;
             return c;
         }
         
         internal static unsafe iTlibX.iTunesLibrary GetLibrary(LibraryRoot* c)
         {
-            IntPtr intPtr = new IntPtr(*(int*)c);
-            GCHandle gchandle = (GCHandle)intPtr;
+            GCHandle gchandle = (GCHandle)new IntPtr(*(int*)c);
             return (iTlibX.iTunesLibrary)gchandle.Target;
         }
         
         internal static unsafe iTlibX.iTunesLibrary ToLibrary(LibraryRoot* c)
         {
-            IntPtr intPtr = new IntPtr(*(int*)c);
-            GCHandle gchandle = (GCHandle)intPtr;
+            GCHandle gchandle = (GCHandle)new IntPtr(*(int*)c);
             return (iTlibX.iTunesLibrary)gchandle.Target;
         }
         
         [DebuggerStepThrough]
         internal static unsafe void DestroyPlaylistRoot(PlaylistRoot* c)
         {
-            IntPtr intPtr = new IntPtr(*(int*)c);
-            GCHandle gchandle = (GCHandle)intPtr;
+            GCHandle gchandle = (GCHandle)new IntPtr(*(int*)c);
             gchandle.Free();
             *(int*)c = 0;
         }
@@ -902,23 +886,20 @@ namespace iCopyBot
         [DebuggerStepThrough]
         internal static unsafe PlaylistRoot* AssignPlaylistRoot(PlaylistRoot* c, iTlibX.Playlist t)
         {
-            IntPtr intPtr = new IntPtr(*(int*)c);
-            GCHandle gchandle = (GCHandle)intPtr;
+            GCHandle gchandle = (GCHandle)new IntPtr(*(int*)c);
             gchandle.Target = t;
             return c;
         }
         
         internal static unsafe iTlibX.Playlist GetPlaylist(PlaylistRoot* c)
         {
-            IntPtr intPtr = new IntPtr(*(int*)c);
-            GCHandle gchandle = (GCHandle)intPtr;
+            GCHandle gchandle = (GCHandle)new IntPtr(*(int*)c);
             return (iTlibX.Playlist)gchandle.Target;
         }
         
         internal static unsafe iTlibX.Playlist ToPlaylist(PlaylistRoot* c)
         {
-            IntPtr intPtr = new IntPtr(*(int*)c);
-            GCHandle gchandle = (GCHandle)intPtr;
+            GCHandle gchandle = (GCHandle)new IntPtr(*(int*)c);
             return (iTlibX.Playlist)gchandle.Target;
         }
         
@@ -962,7 +943,7 @@ namespace iCopyBot
             {
                 c2 = *(short*)ptr;
                 *(short*)((byte*)ptr + num) = c2;
-                ptr = ptr + 1;
+                ptr++;
             }
             while (c2 != 0);
             return dest;
@@ -1029,17 +1010,17 @@ namespace iCopyBot
         {
             // Unsigned wraparound makes each test a single range check: characters below '0' wrap
             // to large values and fail.
-            if ((ushort)(chHex - '0') <= '\t')
+            if ((ushort)(chHex - '0') <= 9)
             {
                 return (char)(chHex - '0');
             }
-            if ((ushort)(chHex - 'A') <= '\u0005')
+            if ((ushort)(chHex - 'A') <= 5)
             {
                 // 'A' minus '7' is 10, so 'A'..'F' map to 10..15; lowercase uses 'W' for the same
                 // reason ('a' - 'W' = 10).
                 return (char)(chHex - '7');
             }
-            if ((ushort)(chHex - 'a') <= '\u0005')
+            if ((ushort)(chHex - 'a') <= 5)
             {
                 return (char)(chHex - 'W');
             }
@@ -1099,15 +1080,9 @@ namespace iCopyBot
                     // Pack four 6-bit values into three bytes: byte0 = v0<<2 | v1>>4, byte1 =
                     // v1<<4 | v2>>2, byte2 = v2<<6 | v3. For "TWFu" the values are 19,22,5,46,
                     // giving bytes 0x4D, 0x61, 0x6E.
-                    byte b2 = (byte)((uint)(*szBase64) << 2);
-                    *szSource = b2;
-                    *szSource = (byte)((uint)szBase64[1] >> 4 | b2);
-                    byte b3 = (byte)((uint)szBase64[1] << 4);
-                    szSource[1] = b3;
-                    szSource[1] = (byte)((uint)szBase64[2] >> 2 | b3);
-                    byte b4 = (byte)((uint)szBase64[2] << 6);
-                    szSource[2] = b4;
-                    szSource[2] = (byte)(szBase64[3] | b4);
+                    *szSource = (byte)(*szBase64 << 2 | szBase64[1] >> 4);
+                    szSource[1] = (byte)(szBase64[1] << 4 | szBase64[2] >> 2);
+                    szSource[2] = (byte)(szBase64[2] << 6 | szBase64[3]);
                 }
             }
         }
@@ -1183,25 +1158,24 @@ namespace iCopyBot
             char* ptr2 = dest;
             // Finds the end of dest first, then appends src including its terminator. An empty src
             // only writes the terminator back.
-            if (*(short*)dest != 0)
+            if (*dest != 0)
             {
                 do
                 {
-                    ptr2 = (char*)((ulong)ptr2 + (ulong)2L);
+                    ptr2++;
                 }
-                while (*(short*)ptr2 != 0);
+                while (*ptr2 != 0);
             }
-            short c = *(short*)src;
-            *(short*)ptr2 = c;
+            char c = *src;
+            *ptr2 = c;
             if (c != 0)
             {
                 do
                 {
-                    ptr2 = (char*)((ulong)ptr2 + (ulong)2L);
-                    ptr = (char*)((ulong)ptr + (ulong)2L);
-                    short c2 = *(short*)ptr;
-                    *(short*)ptr2 = c2;
-                    c = c2;
+                    ptr2++;
+                    ptr++;
+                    c = *ptr;
+                    *ptr2 = c;
                 }
                 while (c != 0);
             }
@@ -1212,25 +1186,24 @@ namespace iCopyBot
         {
             char* ptr = WideChars((std.wstring*)src);
             char* ptr2 = dest;
-            if (*(short*)dest != 0)
+            if (*dest != 0)
             {
                 do
                 {
-                    ptr2 = (char*)((ulong)ptr2 + (ulong)2L);
+                    ptr2++;
                 }
-                while (*(short*)ptr2 != 0);
+                while (*ptr2 != 0);
             }
-            short c = *(short*)ptr;
-            *(short*)ptr2 = c;
+            char c = *ptr;
+            *ptr2 = c;
             if (c != 0)
             {
                 do
                 {
-                    ptr2 = (char*)((ulong)ptr2 + (ulong)2L);
-                    ptr = (char*)((ulong)ptr + (ulong)2L);
-                    short c2 = *(short*)ptr;
-                    c = c2;
-                    *(short*)ptr2 = c2;
+                    ptr2++;
+                    ptr++;
+                    c = *ptr;
+                    *ptr2 = c;
                 }
                 while (c != 0);
             }

@@ -28,7 +28,7 @@ namespace iCopyBot
 
     internal partial class Module1
     {
-        internal const uint npos = 4294967295U;
+        internal const uint npos = uint.MaxValue;
 
         static unsafe void wset(std.wstring* s, string v)
         {
