@@ -120,9 +120,9 @@ namespace iCopyBot
                 {
                     // Decrement of the shared load count; the final teardown runs only for the
                     // last user, after this domain's exit callbacks.
-                    bool flag2 = Interlocked.Decrement(ref loadedDomains) == 0;
+                    bool lastDomain = Interlocked.Decrement(ref loadedDomains) == 0;
                     _app_exit_callback();
-                    if (flag2)
+                    if (lastDomain)
                     {
                         UninitializeLastDomain();
                     }
@@ -136,9 +136,9 @@ namespace iCopyBot
         {
             try
             {
-                bool flag3 = Interlocked.Decrement(ref loadedDomains) == 0;
+                bool lastDomain = Interlocked.Decrement(ref loadedDomains) == 0;
                 RunDomainExitList();
-                if (flag3)
+                if (lastDomain)
                 {
                     UninitializeLastDomain();
                 }
@@ -157,14 +157,14 @@ namespace iCopyBot
         [DebuggerStepThrough]
         internal static unsafe void StartModule(LanguageSupport* c)
         {
-            bool lockTaken = false;
+            bool domainCounted = false;
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
                 SetHandleTarget((_GCHandle_*)c, "The C++ module failed to load.\n");
                 RuntimeHelpers.PrepareConstrainedRegions();
                 // The increment sits in a finally of a constrained region so it cannot be
-                // interrupted part way. lockTaken then tells the catch whether the count must be
+                // interrupted part way. domainCounted then tells the catch whether the count must be
                 // undone.
                 try
                 {
@@ -172,13 +172,13 @@ namespace iCopyBot
                 finally
                 {
                     Interlocked.Increment(ref loadedDomains);
-                    lockTaken = true;
+                    domainCounted = true;
                 }
                 StartDomain(c);
             }
             catch (Exception obj)
             {
-                if (lockTaken)
+                if (domainCounted)
                 {
                     UndoFailedStart(c, obj);
                 }
@@ -188,7 +188,7 @@ namespace iCopyBot
             }
             catch
             {
-                if (lockTaken)
+                if (domainCounted)
                 {
                     UndoFailedStart(c, null);
                 }
@@ -359,28 +359,28 @@ namespace iCopyBot
         
         internal static unsafe uint wxStrlen(char* s)
         {
-            char* ptr;
-            uint c;
+            char* end;
+            uint length;
             if (s != null)
             {
-                ptr = s;
+                end = s;
                 if (*s != 0)
                 {
                     do
                     {
-                        ptr++;
+                        end++;
                     }
-                    while (*ptr != 0);
+                    while (*end != 0);
                 }
                 // The distance is the count of 2-byte units before the terminator; a null pointer
                 // counts as length 0.
-                c = (uint)(ptr - s);
+                length = (uint)(end - s);
             }
             else
             {
-                c = 0U;
+                length = 0U;
             }
-            return c;
+            return length;
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
@@ -465,19 +465,19 @@ namespace iCopyBot
         
         internal static unsafe char* wxStrcpy(char* dest, wxString* src)
         {
-            char* ptr = WideChars((std.wstring*)src);
-            char* ptr2 = dest;
-            char c;
+            char* from = WideChars((std.wstring*)src);
+            char* to = dest;
+            char ch;
             // Do-while copies the terminating zero as well; dest must have room for the source
             // length plus one.
             do
             {
-                c = *ptr;
-                *ptr2 = c;
-                ptr++;
-                ptr2++;
+                ch = *from;
+                *to = ch;
+                from++;
+                to++;
             }
-            while (c != 0);
+            while (ch != 0);
             return dest;
         }
         
@@ -745,78 +745,78 @@ namespace iCopyBot
         
         internal static unsafe void FreeHeapBlock(im* c)
         {
-            int num = *(int*)c;
-            if (num != 0)
+            int block = *(int*)c;
+            if (block != 0)
             {
-                free((void*)num);
+                free((void*)block);
             }
         }
         
         internal static unsafe void FreeHeapBlock(io* c)
         {
-            int num = *(int*)c;
-            if (num != 0)
+            int block = *(int*)c;
+            if (block != 0)
             {
-                free((void*)num);
+                free((void*)block);
             }
         }
         
         internal static unsafe uint HashKey(char* arKey)
         {
-            char* ptr = arKey;
+            char* keyEnd = arKey;
             if (*arKey != 0)
             {
                 do
                 {
-                    ptr++;
+                    keyEnd++;
                 }
-                while (*ptr != 0);
+                while (*keyEnd != 0);
             }
             // Buffer size is three bytes per UTF-16 unit plus one for the terminator. This bounds
             // the UTF-8 output, because a BMP character needs at most 3 UTF-8 bytes and takes one
             // unit, while a surrogate pair takes two units and yields 4 bytes.
-            uint num = (uint)(ptr - arKey) * 3U + 1U;
-            sbyte* ptr2 = (sbyte*)calloc(num, 1U);
+            uint size = (uint)(keyEnd - arKey) * 3U + 1U;
+            sbyte* utf8 = (sbyte*)calloc(size, 1U);
             uint result;
-            if (ptr2 != null)
+            if (utf8 != null)
             {
-                sbyte* ptr3 = ptr2;
+                sbyte* next = utf8;
                 // 65001 is the UTF-8 code page; -1 converts through the terminator. The last byte
                 // is held back from the conversion, and calloc already zeroed it, so the result is
                 // always terminated.
-                WideCharToMultiByte(65001U, 0U, arKey, -1, ptr2, (int)num - 1, 0, 0);
-                sbyte* ptr4 = ptr2;
-                if (*ptr2 != 0)
+                WideCharToMultiByte(65001U, 0U, arKey, -1, utf8, (int)size - 1, 0, 0);
+                sbyte* utf8End = utf8;
+                if (*utf8 != 0)
                 {
                     do
                     {
-                        ptr4++;
+                        utf8End++;
                     }
-                    while (*ptr4 != 0);
+                    while (*utf8End != 0);
                 }
-                uint num2 = 0U;
-                if (ptr2 < ptr4)
+                uint hash = 0U;
+                if (utf8 < utf8End)
                 {
                     do
                     {
                         // Shift-and-add hash over the UTF-8 bytes. Each step multiplies by 16 and
                         // adds the signed byte value, so bytes 0x80 and above add a sign-extended
                         // value.
-                        num2 = num2 * 16U + (uint)*ptr3;
-                        ptr3++;
+                        hash = hash * 16U + (uint)*next;
+                        next++;
                         // When any of the top four bits are set, they are folded back down into
                         // the low byte. Then x ^= (top >> 24) ^ top clears those bits again, so
                         // the hash never exceeds 28 bits after a step.
-                        uint num3 = num2 & 4026531840U;
-                        if (num3 != 0U)
+                        uint topBits = hash & 4026531840U;
+                        if (topBits != 0U)
                         {
-                            num2 ^= ((num3 >> 24) ^ num3);
+                            hash ^= ((topBits >> 24) ^ topBits);
                         }
                     }
-                    while (ptr3 < ptr4);
+                    while (next < utf8End);
                 }
-                free(ptr2);
-                result = num2;
+                free(utf8);
+                result = hash;
             }
             else
             {
@@ -905,17 +905,17 @@ namespace iCopyBot
         
         internal static unsafe int StringFind(wxString* c, wxString* sub)
         {
-            uint num = WideFind((std.wstring*)c, (std.wstring*)sub, 0U);
+            uint position = WideFind((std.wstring*)c, (std.wstring*)sub, 0U);
             int result;
             // Maps the not-found position value npos to -1; any other position is returned cast to
             // int.
-            if (num == npos)
+            if (position == npos)
             {
                 result = -1;
             }
             else
             {
-                result = (int)num;
+                result = (int)position;
             }
             return result;
         }
@@ -936,16 +936,16 @@ namespace iCopyBot
         {
             // Copies through a single pointer by writing at a fixed byte offset into dest. The
             // terminator is copied too, and the regions must not overlap.
-            long num = (long)dest - (long)src;
-            char* ptr = src;
-            short c2;
+            long offset = (long)dest - (long)src;
+            char* from = src;
+            short ch;
             do
             {
-                c2 = *(short*)ptr;
-                *(short*)((byte*)ptr + num) = c2;
-                ptr++;
+                ch = *(short*)from;
+                *(short*)((byte*)from + offset) = ch;
+                from++;
             }
-            while (c2 != 0);
+            while (ch != 0);
             return dest;
         }
         
@@ -1039,44 +1039,44 @@ namespace iCopyBot
                     // Decodes exactly one four-character group in place: szBase64 is overwritten
                     // with 6-bit values, so the caller's input buffer is changed and must hold at
                     // least four bytes.
-                    int num = 0;
+                    int i = 0;
                     do
                     {
                         // Characters outside the Base64 alphabet are left as they are and then fed
                         // into the bit packing unchanged.
-                        byte b = szBase64[num];
+                        byte b = szBase64[i];
                         if ((uint)(b - 65) <= 25U)
                         {
-                            szBase64[num] = (byte)(b - 65);
+                            szBase64[i] = (byte)(b - 65);
                         }
                         else if ((uint)(b - 97) <= 25U)
                         {
                             // Lowercase 'a'..'z' become 26..51 ('a' is 97, and 97 - 71 = 26).
-                            szBase64[num] = (byte)(b - 71);
+                            szBase64[i] = (byte)(b - 71);
                         }
                         else if ((uint)(b - 48) <= 9U)
                         {
                             // Digits '0'..'9' become 52..61 ('0' is 48, and 48 + 4 = 52).
-                            szBase64[num] = (byte)(b + 4);
+                            szBase64[i] = (byte)(b + 4);
                         }
                         else if (b == 43)
                         {
-                            szBase64[num] = 62;
+                            szBase64[i] = 62;
                         }
                         else if (b == 47)
                         {
-                            szBase64[num] = 63;
+                            szBase64[i] = 63;
                         }
                         else if (b == 61)
                         {
                             // Padding '=' maps to 0, so a padded group still writes all three
                             // output bytes; the padded positions come out as zero bits rather than
                             // being skipped.
-                            szBase64[num] = 0;
+                            szBase64[i] = 0;
                         }
-                        num++;
+                        i++;
                     }
-                    while (num < 4);
+                    while (i < 4);
                     // Pack four 6-bit values into three bytes: byte0 = v0<<2 | v1>>4, byte1 =
                     // v1<<4 | v2>>2, byte2 = v2<<6 | v3. For "TWFu" the values are 19,22,5,46,
                     // giving bytes 0x4D, 0x61, 0x6E.
@@ -1154,58 +1154,58 @@ namespace iCopyBot
         
         internal static unsafe char* wxStrcat(char* dest, char* src)
         {
-            char* ptr = src;
-            char* ptr2 = dest;
+            char* from = src;
+            char* to = dest;
             // Finds the end of dest first, then appends src including its terminator. An empty src
             // only writes the terminator back.
             if (*dest != 0)
             {
                 do
                 {
-                    ptr2++;
+                    to++;
                 }
-                while (*ptr2 != 0);
+                while (*to != 0);
             }
-            char c = *src;
-            *ptr2 = c;
-            if (c != 0)
+            char ch = *src;
+            *to = ch;
+            if (ch != 0)
             {
                 do
                 {
-                    ptr2++;
-                    ptr++;
-                    c = *ptr;
-                    *ptr2 = c;
+                    to++;
+                    from++;
+                    ch = *from;
+                    *to = ch;
                 }
-                while (c != 0);
+                while (ch != 0);
             }
             return dest;
         }
         
         internal static unsafe char* wxStrcat(char* dest, wxString* src)
         {
-            char* ptr = WideChars((std.wstring*)src);
-            char* ptr2 = dest;
+            char* from = WideChars((std.wstring*)src);
+            char* to = dest;
             if (*dest != 0)
             {
                 do
                 {
-                    ptr2++;
+                    to++;
                 }
-                while (*ptr2 != 0);
+                while (*to != 0);
             }
-            char c = *ptr;
-            *ptr2 = c;
-            if (c != 0)
+            char ch = *from;
+            *to = ch;
+            if (ch != 0)
             {
                 do
                 {
-                    ptr2++;
-                    ptr++;
-                    c = *ptr;
-                    *ptr2 = c;
+                    to++;
+                    from++;
+                    ch = *from;
+                    *to = ch;
                 }
-                while (c != 0);
+                while (ch != 0);
             }
             return dest;
         }
