@@ -153,7 +153,8 @@ namespace iCopyBot
                 if (__onexitbegin_m != null)
                 {
                     long used = (byte*)__onexitend_m - (byte*)__onexitbegin_m;
-                    // The block holds __exit_list_size entries of 4 bytes; an entry here is pointer-sized.
+                    // The block holds __exit_list_size entries of 4 bytes; an entry here is
+                    // pointer-sized.
                     if (used + sizeof(void*) > __exit_list_size * 4L)
                     {
                         __onexitbegin_m = Marshal.ReAllocHGlobal(new IntPtr(__onexitbegin_m), new IntPtr(__exit_list_size * 8L)).ToPointer();

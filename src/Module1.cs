@@ -164,8 +164,8 @@ namespace iCopyBot
                 SetHandleTarget((_GCHandle_*)c, "The C++ module failed to load.\n");
                 RuntimeHelpers.PrepareConstrainedRegions();
                 // The increment sits in a finally of a constrained region so it cannot be
-                // interrupted part way. domainCounted then tells the catch whether the count must be
-                // undone.
+                // interrupted part way. domainCounted then tells the catch whether the count must
+                // be undone.
                 try
                 {
                 }
@@ -182,8 +182,8 @@ namespace iCopyBot
                 {
                     UndoFailedStart(c, obj);
                 }
-                // Rethrows using the message stored in the handle by the most recent SetHandleTarget
-                // call, so the error names the step that failed.
+                // Rethrows using the message stored in the handle by the most recent
+                // SetHandleTarget call, so the error names the step that failed.
                 ThrowLoadError(GetHandleTarget((_GCHandle_*)c), obj);
             }
             catch
@@ -210,9 +210,9 @@ namespace iCopyBot
         [DebuggerStepThrough]
         internal static unsafe _GCHandle_* AllocHandle(_GCHandle_* c)
         {
-            // Allocates a normal handle with no target; SetHandleTarget later stores the current
-            // message in it. The handle value is stored in the first 4 bytes, which assumes a 32-bit
-            // process.
+            // Allocates a normal handle with no target; SetHandleTarget later stores the
+            // current message in it. The handle value is stored in the first 4 bytes, which
+            // assumes a 32-bit process.
             IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
             *(int*)c = (int)intPtr.ToPointer();
             return c;
@@ -525,10 +525,10 @@ namespace iCopyBot
         
         internal static unsafe wxString* wxGetTranslation(wxString* str, wxString* domain)
         {
-            wxTranslations* ptr = CurrentTranslations();
-            if (ptr != null)
+            wxTranslations* translations = CurrentTranslations();
+            if (translations != null)
             {
-                return TranslateString(ptr, str, domain);
+                return TranslateString(translations, str, domain);
             }
             return UntranslatedString(str);
         }
@@ -729,13 +729,13 @@ namespace iCopyBot
         {
             // The file name string lives at offset 268 in Song; a null name clears it instead of
             // assigning.
-            wxString* ptr = (wxString*)((byte*)c + 268);
+            wxString* field = (wxString*)((byte*)c + 268);
             if (filename != null)
             {
-                WideAssign((std.wstring*)ptr, filename);
+                WideAssign((std.wstring*)field, filename);
                 return;
             }
-            WideClear((std.wstring*)ptr);
+            WideClear((std.wstring*)field);
         }
         
         internal static unsafe char* GetSongFileName(Song* c)
